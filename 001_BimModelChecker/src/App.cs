@@ -6,7 +6,7 @@ using Autodesk.Revit.UI;
 
 namespace BimModelChecker;
 
-public class App : IExternalApplication
+public partial class App : IExternalApplication
 {
     /// <summary>
     /// Tab and panel share one name; both are looked up by this string, so renaming one side alone
@@ -58,50 +58,4 @@ public class App : IExternalApplication
     }
 
     public Result OnShutdown(UIControlledApplication application) => Result.Succeeded;
-
-    private static RibbonPanel GetOrCreatePanel(UIControlledApplication application)
-    {
-        foreach (var panel in application.GetRibbonPanels(TabName))
-        {
-            if (panel.Name == PanelName) return panel;
-        }
-        return application.CreateRibbonPanel(TabName, PanelName);
-    }
-
-    /// <summary>
-    /// Layers draw in order on a 32x32 canvas: background tile, two bars, then the checkmark
-    /// stroked on top.
-    /// </summary>
-    private static ImageSource CreateCommandIcon()
-    {
-        // Brand tile: solid filled square, mint factor bar, white checkmark.
-        var group = new DrawingGroup();
-        group.Children.Add(new GeometryDrawing(
-            new SolidColorBrush(Color.FromRgb(97, 65, 238)),
-            null,
-            new RectangleGeometry(new Rect(0, 0, 32, 32), 4, 4)));
-        group.Children.Add(new GeometryDrawing(
-            new SolidColorBrush(Color.FromRgb(241, 237, 255)),
-            null,
-            new RectangleGeometry(new Rect(7, 7, 7, 18), 1.5, 1.5)));
-        group.Children.Add(new GeometryDrawing(
-            new SolidColorBrush(Color.FromRgb(178, 246, 210)),
-            null,
-            new RectangleGeometry(new Rect(17, 7, 8, 18), 1.5, 1.5)));
-        var check = Geometry.Parse("M 8 16 L 14 22 L 25 10");
-        group.Children.Add(new GeometryDrawing(
-            null,
-            new Pen(new SolidColorBrush(Color.FromRgb(255, 255, 255)), 3)
-            {
-                StartLineCap = PenLineCap.Round,
-                EndLineCap = PenLineCap.Round,
-                LineJoin = PenLineJoin.Round
-            },
-            check));
-
-        var image = new DrawingImage(group);
-        // Frozen so the image can be shared and read from any thread without change notifications.
-        image.Freeze();
-        return image;
-    }
 }

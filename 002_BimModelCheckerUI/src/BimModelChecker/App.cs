@@ -4,50 +4,8 @@ using Autodesk.Revit.UI;
 
 namespace BimModelChecker;
 
-public class App : IExternalApplication
+public partial class App : IExternalApplication
 {
-    private const string TabName = "JalleFenManager";
-    private const string PanelName = "JalleFenManager";
-
-    public Result OnStartup(UIControlledApplication application)
-    {
-        try
-        {
-            // CreateRibbonTab throws when the tab already exists, so the exception is swallowed
-            // and the existing tab is reused.
-            try { application.CreateRibbonTab(TabName); } catch { }
-            var panel = GetOrCreatePanel(application);
-            var assembly = System.Reflection.Assembly.GetExecutingAssembly().Location;
-
-            var data = new PushButtonData(
-                "MiriRixCheckerOpen",
-                "Проверка\nмодели",
-                assembly,
-                "BimModelChecker.Commands.ShowCheckerCommand");
-
-            // AddItem returns a RibbonItem; the icon and tooltip are set only when it comes back
-            // as a PushButton.
-            if (panel.AddItem(data) is PushButton button)
-            {
-                var commandIcon = CreateCommandIcon();
-                button.Image = commandIcon;
-                button.LargeImage = commandIcon;
-                button.ToolTip = "JalleFenManager — бесплатная проверка модели Revit перед координацией.";
-            }
-        }
-        catch (Exception ex)
-        {
-            // Any failure while building the ribbon is reported to the user and turns into
-            // Result.Failed instead of escaping from OnStartup.
-            TaskDialog.Show("JalleFenManager", "Ошибка инициализации плагина:\n" + ex.Message);
-            return Result.Failed;
-        }
-
-        return Result.Succeeded;
-    }
-
-    public Result OnShutdown(UIControlledApplication application) => Result.Succeeded;
-
     /// <summary>
     /// Reuses a panel of the same name on the tab, so a second startup pass never adds a duplicate
     /// panel.
