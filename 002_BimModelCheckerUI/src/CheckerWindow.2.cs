@@ -97,11 +97,6 @@ namespace BimModelChecker.UI
                 .FirstOrDefault(v => !v.IsTemplate && !(v is ViewSheet));
         }
 
-        private void OpenParameterSettings(object sender, RoutedEventArgs e)
-        {
-            OpenSettingsInRevitContext(OpenParameterSettingsCore);
-        }
-
         /// <summary>
         /// Only one settings dialog may be queued at a time. None is queued while a check is
         /// running.
@@ -231,11 +226,6 @@ namespace BimModelChecker.UI
             return row;
         }
 
-        private void OpenEirSettings(object sender, RoutedEventArgs e)
-        {
-            OpenSettingsInRevitContext(OpenEirSettingsCore);
-        }
-
         private void OpenEirSettingsCore()
         {
             if (_checkset == null)
@@ -345,37 +335,6 @@ namespace BimModelChecker.UI
             return names.ToList();
         }
 
-        /// <summary>
-        /// Exceptions while reading an element's parameters are ignored, so the names read before
-        /// the failure are kept.
-        /// </summary>
-        private static void AddElementParameterNames(ISet<string> names, Element element)
-        {
-            if (element == null) return;
-            try
-            {
-                foreach (Parameter parameter in element.Parameters) AddParameterName(names, parameter?.Definition?.Name);
-            }
-            catch
-            {
-            }
-        }
-
-        private static void AddParameterName(ISet<string> names, string name)
-        {
-            if (!string.IsNullOrWhiteSpace(name)) names.Add(name.Trim());
-        }
-
-        private void LoadEirSettings()
-        {
-            _eirSettings = _eirService.EnsureEmbeddedSettings(_selectedDiscipline);
-        }
-
-        private void SaveEirSettings()
-        {
-            _eirService.SaveSettings(GetEirSettingsPath(), _eirSettings);
-        }
-
         private void LoadModelHealthSettings()
         {
             string path = GetModelHealthSettingsPath();
@@ -388,27 +347,10 @@ namespace BimModelChecker.UI
             _modelHealthSettings = _serializer.Deserialize<ModelHealthSettings>(File.ReadAllText(path, System.Text.Encoding.UTF8)) ?? new ModelHealthSettings();
         }
 
-        private void SaveModelHealthSettings()
-        {
-            string path = GetModelHealthSettingsPath();
-            // The folder is created first because WriteAllText does not create missing
-            // directories. The file is written as UTF-8 with a byte order mark.
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, _serializer.Serialize(_modelHealthSettings), new System.Text.UTF8Encoding(true));
-        }
-
         private static string GetModelHealthSettingsPath()
         {
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             return Path.Combine(Path.Combine(appData, "BIMCareChecker"), "model-health-settings.json");
-        }
-
-        private void EnsureModelHealthChecks()
-        {
-            if (_checkset?.checks == null) return;
-            UpsertCheck(BuildPinnedElementsCheck());
-            UpsertCheck(BuildUnplacedViewsCheck());
-            UpsertCheck(BuildGridsAndLinksPinnedCheck());
         }
 
         /// <summary>
@@ -434,54 +376,6 @@ namespace BimModelChecker.UI
             if (string.Equals(_selectedDiscipline, "EOM", StringComparison.OrdinalIgnoreCase)) { EnsureEomChecks(); return; }
             if (string.Equals(_selectedDiscipline, "SS", StringComparison.OrdinalIgnoreCase)) { EnsureSsChecks(); return; }
             if (string.Equals(_selectedDiscipline, "TX", StringComparison.OrdinalIgnoreCase)) EnsureTxChecks();
-        }
-
-        private void EnsureArChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildArChecks()) UpsertCheck(check);
-        }
-
-        private void EnsureKrChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildKrChecks()) UpsertCheck(check);
-        }
-
-        private void EnsureVkChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildVkChecks()) UpsertCheck(check);
-        }
-
-        private void EnsurePtChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildPtChecks()) UpsertCheck(check);
-        }
-
-        private void EnsureOvChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildOvChecks()) UpsertCheck(check);
-        }
-
-        private void EnsureEomChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildEomChecks()) UpsertCheck(check);
-        }
-
-        private void EnsureSsChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildSsChecks()) UpsertCheck(check);
-        }
-
-        private void EnsureTxChecks()
-        {
-            if (_checkset?.checks == null) return;
-            foreach (CheckDefinition check in BuildTxChecks()) UpsertCheck(check);
         }
 
         /// <summary>
@@ -621,17 +515,6 @@ namespace BimModelChecker.UI
             };
         }
 
-        private CheckDefinition BuildArRoomLevelCheck()
-        {
-            // Reuses the generic level check and replaces only its group and texts.
-            CheckDefinition check = BuildLevelAssignedCheck("AR-ROM-003", new[] { "OST_Rooms" });
-            check.groupId = "AR-G03_ROOMS";
-            check.name = "Помещениям назначен уровень";
-            check.description = "Проверяет наличие назначенного уровня. Соответствие этажу и фактическое положение помещения не проверяются.";
-            check.failureMessage = "У помещения не найден назначенный уровень.";
-            return check;
-        }
-
         private CheckDefinition BuildArDoorWindowMirroredCheck(IEnumerable<string> categories)
         {
             return new CheckDefinition
@@ -665,24 +548,6 @@ namespace BimModelChecker.UI
                 target = new Dictionary<string, object> { ["scope"] = "Document", ["categories"] = categories.ToArray() },
                 rule = new Dictionary<string, object> { ["type"] = "hostExists" },
                 failureMessage = "Дверь или окно не имеют корректного хоста."
-            };
-        }
-
-        private CheckDefinition BuildArDoorRoomAssignmentCheck()
-        {
-            return new CheckDefinition
-            {
-                id = "AR-DOW-007",
-                groupId = "AR-G04_DOORS_WINDOWS",
-                name = "Из помещения / В помещение заполнены",
-                description = "Проверяет заполнение FromRoom/ToRoom у дверей.",
-                enabled = true,
-                required = false,
-                severity = "Warning",
-                automation = "automatic",
-                target = new Dictionary<string, object> { ["scope"] = "Document", ["categories"] = new[] { "OST_Doors" } },
-                rule = new Dictionary<string, object> { ["type"] = "fromRoomToRoomAssigned" },
-                failureMessage = "У двери не заполнены Из помещения / В помещение."
             };
         }
     }

@@ -67,19 +67,6 @@ namespace BimModelChecker.UI
                 "Привязка стен к верху требует ручной проверки.");
         }
 
-        private CheckDefinition BuildArStairRampLevelCheck(IEnumerable<string> categories)
-        {
-            // Starts from the generic level check, so id, rule, target and severity come from
-            // BuildLevelAssignedCheck. Only the group, name, description and failure message are
-            // replaced, so changes to that helper also change AR-GEO-005.
-            var check = BuildLevelAssignedCheck("AR-GEO-005", categories);
-            check.groupId = "AR-G05_GEOMETRY";
-            check.name = "Лестницам и пандусам назначен уровень";
-            check.description = "Проверяет наличие назначенного уровня. Геометрия лестницы или пандуса и соответствие этажу не проверяются.";
-            check.failureMessage = "У лестницы или пандуса не найден назначенный уровень.";
-            return check;
-        }
-
         /// <summary>
         /// The rule carries only its type; the fields it inspects are not listed in this
         /// definition.
@@ -257,14 +244,6 @@ namespace BimModelChecker.UI
             };
         }
 
-        /// <summary>
-        /// PT has no list of its own; every PT check comes from BuildFireProtectionChecks.
-        /// </summary>
-        private IList<CheckDefinition> BuildPtChecks()
-        {
-            return BuildFireProtectionChecks();
-        }
-
         private IList<CheckDefinition> BuildEomChecks()
         {
             // EOM sets: categories, which includes GenericModel, drives the in-place and location
@@ -328,17 +307,6 @@ namespace BimModelChecker.UI
                 BuildEomCircuitLabelCheck(receiverCategories),
                 BuildEomPanelGroupsManualCheck()
             };
-        }
-
-        /// <summary>
-        /// Takes the base warning check and overrides only groupId after construction; same as
-        /// BuildSsWarningCheck.
-        /// </summary>
-        private CheckDefinition BuildEomWarningCheck(string id, string name, string groupId)
-        {
-            var check = BuildWarningCheck(id, name);
-            check.groupId = groupId;
-            return check;
         }
 
         /// <summary>
@@ -561,38 +529,6 @@ namespace BimModelChecker.UI
         }
 
         /// <summary>
-        /// Conduit segments only; conduit fittings get no size check here. A diameter of 0 does not
-        /// pass.
-        /// </summary>
-        private CheckDefinition BuildEomConduitSizeCheck()
-        {
-            return new CheckDefinition
-            {
-                id = "EOM-CON-001",
-                groupId = "EOM-G05_CABLE_ROUTES",
-                name = "Трубы имеют диаметр",
-                description = "Проверяет диаметр электротехнических труб.",
-                enabled = true,
-                required = true,
-                severity = "Error",
-                automation = "automatic",
-                target = new Dictionary<string, object>
-                {
-                    ["scope"] = "Document",
-                    ["categories"] = new[] { "OST_Conduit" }
-                },
-                rule = new Dictionary<string, object>
-                {
-                    ["type"] = "parameterGreaterThan",
-                    ["name"] = "Diameter",
-                    ["aliases"] = new[] { "Диаметр", "Conduit Diameter" },
-                    ["value"] = 0
-                },
-                failureMessage = "У трубы не задан диаметр."
-            };
-        }
-
-        /// <summary>
         /// Runs and fittings are both listed, so an open connector on either is in scope. The id
         /// stays in the TRAY series even though conduit is covered too.
         /// </summary>
@@ -732,55 +668,6 @@ namespace BimModelChecker.UI
                 BuildSsConduitSizeCheck(),
                 BuildSsRouteBreakWarningsCheck(),
                 BuildSsPenetrationsManualCheck()
-            };
-        }
-
-        /// <summary>
-        /// Mirrors BuildEomWarningCheck. The group is passed in rather than fixed, so each caller
-        /// chooses it.
-        /// </summary>
-        private CheckDefinition BuildSsWarningCheck(string id, string name, string groupId)
-        {
-            var check = BuildWarningCheck(id, name);
-            check.groupId = groupId;
-            return check;
-        }
-
-        /// <summary>
-        /// Same shape as EOM-ROOM-001, but with СС_Помещение as the primary name, Room among the
-        /// aliases, and Зона added; any single filled name satisfies the rule. It is applied to
-        /// deviceCategories only, so equipment and cable routes are not asked for a room.
-        /// </summary>
-        private CheckDefinition BuildSsRoomBindingCheck(IEnumerable<string> categories)
-        {
-            return new CheckDefinition
-            {
-                id = "SS-ROOM-001",
-                groupId = "G02_LEVELS_COORDINATES",
-                name = "Привязка устройств к помещениям",
-                description = "Проверяет заполнение помещения или зоны у устройств СС, если это требуется EIR.",
-                enabled = true,
-                required = false,
-                severity = "Warning",
-                automation = "automatic",
-                target = new Dictionary<string, object>
-                {
-                    ["scope"] = "Document",
-                    ["categories"] = categories.ToArray()
-                },
-                rule = new Dictionary<string, object>
-                {
-                    ["type"] = "anyParameterNotEmpty",
-                    ["parameters"] = new[]
-                    {
-                        new Dictionary<string, object>
-                        {
-                            ["name"] = "СС_Помещение",
-                            ["aliases"] = new[] { "Помещение", "Room", "Space", "Пространство", "Зона", "ADSK_Помещение" }
-                        }
-                    }
-                },
-                failureMessage = "У устройства СС не заполнено помещение или зона."
             };
         }
     }

@@ -264,72 +264,6 @@ namespace BimModelChecker.UI
         }
 
         /// <summary>
-        /// Returns the process (TX) rule set in list order. The category sets differ on purpose.
-        /// The in-place and outside-distance checks use the widest set, which includes
-        /// OST_MEPSpaces and OST_GenericModel. The level check drops those two. Room binding and
-        /// the equipment parameters use narrower subsets. The pipe set is shared by the parameter
-        /// check and the system check.
-        /// </summary>
-        private IList<CheckDefinition> BuildTxChecks()
-        {
-            var txEquipmentCategories = new[]
-            {
-                "OST_MechanicalEquipment", "OST_PipeCurves", "OST_FlexPipeCurves", "OST_PipeFitting",
-                "OST_PipeAccessory", "OST_PipeInsulations", "OST_Furniture", "OST_MEPSpaces", "OST_GenericModel"
-            };
-            var txLevelLocationCategories = new[]
-            {
-                "OST_MechanicalEquipment", "OST_PipeCurves", "OST_FlexPipeCurves", "OST_PipeFitting",
-                "OST_PipeAccessory", "OST_PipeInsulations", "OST_Furniture"
-            };
-            var txRoomCategories = new[]
-            {
-                "OST_MechanicalEquipment", "OST_PipeAccessory", "OST_Furniture"
-            };
-            var txEquipmentParameterCategories = new[]
-            {
-                "OST_MechanicalEquipment", "OST_PipeAccessory"
-            };
-            var txPipeCategories = new[]
-            {
-                "OST_PipeCurves", "OST_FlexPipeCurves", "OST_PipeFitting", "OST_PipeAccessory"
-            };
-
-            // The health, level and location checks come from shared builders that take only an
-            // ID, plus a category set where needed. The TX prefix in each ID keeps them apart from
-            // the OV checks built from the same builders.
-            return new List<CheckDefinition>
-            {
-                BuildTxWarningCheck("TX-HLT-001", "Критичные предупреждения Revit отсутствуют", "G01_MODEL_HEALTH"),
-                BuildInPlaceCheck("TX-HLT-002", "Запрещённые элементы ТХ", txEquipmentCategories),
-                BuildCadImportCheck("TX-HLT-003"),
-                BuildPinnedElementsCheck("TX-HLT-004"),
-                BuildUnplacedViewsCheck("TX-HLT-005"),
-                BuildGridsAndLinksPinnedCheck("TX-HLT-006"),
-                BuildLevelAssignedCheck("TX-LVL-001", txLevelLocationCategories),
-                BuildOutsideDistanceCheck("TX-LOC-001", txEquipmentCategories),
-                BuildTxRoomBindingCheck(txRoomCategories),
-                BuildTxEquipmentParametersCheck(txEquipmentParameterCategories),
-                BuildTxPipeParametersCheck(txPipeCategories),
-                BuildTxPipeSystemCheck(txPipeCategories),
-                BuildTxPipeInsulationManualCheck(),
-                BuildTxFurnitureParametersCheck(),
-                BuildTxSpacesParametersCheck()
-            };
-        }
-
-        /// <summary>
-        /// Reuses the shared warning check and replaces whatever groupId BuildWarningCheck assigned
-        /// with the group passed in. The TX caller passes "G01_MODEL_HEALTH" without a TX prefix.
-        /// </summary>
-        private CheckDefinition BuildTxWarningCheck(string id, string name, string groupId)
-        {
-            var check = BuildWarningCheck(id, name);
-            check.groupId = groupId;
-            return check;
-        }
-
-        /// <summary>
         /// Uses "anyParameterNotEmpty" with a single entry. The project parameter is the name, and
         /// the system space or room parameters are listed as its aliases. The check is optional and
         /// only a Warning, since room binding is needed only where the EIR asks for it.
@@ -384,33 +318,6 @@ namespace BimModelChecker.UI
                 "У оборудования или арматуры ТХ не заполнены обязательные параметры.");
         }
 
-        private CheckDefinition BuildTxPipeParametersCheck(IEnumerable<string> categories)
-        {
-            return BuildTxParameterSetCheck(
-                "TX-PIPE-001",
-                "TX-G04_PIPELINES",
-                "Трубопроводы и фитинги имеют корректные тип/марку и привязку",
-                "Проверяет обязательные параметры трубопроводов, фитингов и арматуры ТХ.",
-                categories,
-                BuildTxPipeParameterRules(),
-                "У трубопровода, фитинга или арматуры ТХ не заполнены обязательные параметры.");
-        }
-
-        /// <summary>
-        /// Piping system membership for the same categories as TX-PIPE-001. The last argument is
-        /// null here.
-        /// </summary>
-        private CheckDefinition BuildTxPipeSystemCheck(IEnumerable<string> categories)
-        {
-            return BuildMepSystemCheck(
-                "TX-PIPE-002",
-                "TX-G04_PIPELINES",
-                "Реальная система технологических трубопроводов",
-                categories,
-                "Piping",
-                null);
-        }
-
         /// <summary>
         /// Manual item. Whether a system needs insulation is a project decision the checker does
         /// not evaluate.
@@ -454,29 +361,6 @@ namespace BimModelChecker.UI
                 new[] { "OST_Furniture" },
                 BuildTxFurnitureParameterRules(),
                 "У мебели ТХ не заполнены обязательные параметры.");
-        }
-
-        /// <summary>
-        /// The parameter list is written inline instead of in a BuildTx...Rules helper. The two
-        /// ADSK category parameters have no aliases, so only those exact names can satisfy them.
-        /// </summary>
-        private CheckDefinition BuildTxSpacesParametersCheck()
-        {
-            return BuildTxParameterSetCheck(
-                "TX-SPC-001",
-                "TX-G07_SPACES",
-                "Пространства имеют обязательные параметры",
-                "Проверяет имя, номер, этаж и дополнительные параметры пространств ТХ.",
-                new[] { "OST_MEPSpaces" },
-                new[]
-                {
-                    ParamRule("Name", "Имя", "Space Name"),
-                    ParamRule("Number", "Номер", "Space Number"),
-                    ParamRule("ADSK_Категория помещения"),
-                    ParamRule("ADSK_Категория и группа взрывоопасности по ПУЭ"),
-                    ParamRule("Этаж", "ADSK_Этаж", "Level")
-                },
-                "У пространства ТХ не заполнены обязательные параметры.");
         }
 
         /// <summary>
@@ -551,69 +435,6 @@ namespace BimModelChecker.UI
                 ParamRule("ADSK_Позиция", "Позиция"),
                 ParamRule("ADSK_Зона", "Зона"),
                 ParamRule("Том проекта"),
-                ParamRule("ADSK_Размер_Высота", "Высота"),
-                ParamRule("ADSK_Размер_Глубина", "Глубина"),
-                ParamRule("ADSK_Размер_Ширина", "Ширина")
-            };
-        }
-
-        /// <summary>
-        /// The pipe list adds "Тип системы" and "ADSK_Уклон". It drops the room, floor, power,
-        /// position and size entries found in the equipment list, and keeps the remaining entries
-        /// in much the same order.
-        /// </summary>
-        private static IEnumerable<Dictionary<string, object>> BuildTxPipeParameterRules()
-        {
-            return new[]
-            {
-                ParamRule("Материал", "Material"),
-                ParamRule("Классификация систем", "System Classification"),
-                ParamRule("Тип системы", "System Type"),
-                ParamRule("Имя системы", "System Name"),
-                ParamRule("ADSK_Система_Имя"),
-                ParamRule("ADSK_Система_Классификация"),
-                ParamRule("ADSK_Система_Сокращение"),
-                ParamRule("ADSK_Система_Тип"),
-                ParamRule("ADSK_Количество", "Количество"),
-                ParamRule("ADSK_Наименование", "Наименование", "Name"),
-                ParamRule("ADSK_Марка", "Марка", "Mark"),
-                ParamRule("ADSK_Код изделия", "Код изделия"),
-                ParamRule("ADSK_Завод-изготовитель", "Завод-изготовитель"),
-                ParamRule("ADSK_Единица измерения", "Единица измерения"),
-                ParamRule("SSL_Группа", "Группа"),
-                ParamRule("ADSK_Масса", "Масса"),
-                ParamRule("ADSK_Масса_Текст"),
-                ParamRule("ADSK_Примечание", "Примечание", "Comments"),
-                ParamRule("ADSK_Уклон", "Уклон", "Slope"),
-                ParamRule("ADSK_Зона", "Зона"),
-                ParamRule("Том проекта")
-            };
-        }
-
-        /// <summary>
-        /// The furniture list is the equipment list minus the system and power entries, so
-        /// furniture is not required to belong to a system.
-        /// </summary>
-        private static IEnumerable<Dictionary<string, object>> BuildTxFurnitureParameterRules()
-        {
-            return new[]
-            {
-                ParamRule("Материал", "Material"),
-                ParamRule("Пространство: Имя", "ADSK_Помещение", "Space", "Room"),
-                ParamRule("ADSK_Этаж", "Этаж", "Level"),
-                ParamRule("ADSK_Количество", "Количество"),
-                ParamRule("ADSK_Наименование", "Наименование", "Name"),
-                ParamRule("ADSK_Марка", "Марка", "Mark"),
-                ParamRule("ADSK_Код изделия", "Код изделия"),
-                ParamRule("ADSK_Завод-изготовитель", "Завод-изготовитель"),
-                ParamRule("ADSK_Единица измерения", "Единица измерения"),
-                ParamRule("SSL_Группа", "Группа"),
-                ParamRule("ADSK_Масса", "Масса"),
-                ParamRule("ADSK_Масса_Текст"),
-                ParamRule("ADSK_Примечание", "Примечание", "Comments"),
-                ParamRule("Том проекта"),
-                ParamRule("ADSK_Позиция", "Позиция"),
-                ParamRule("ADSK_Зона", "Зона"),
                 ParamRule("ADSK_Размер_Высота", "Высота"),
                 ParamRule("ADSK_Размер_Глубина", "Глубина"),
                 ParamRule("ADSK_Размер_Ширина", "Ширина")

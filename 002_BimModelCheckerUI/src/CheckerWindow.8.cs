@@ -145,59 +145,6 @@ namespace BimModelChecker.UI
             applyCategory();
         }
 
-        private static bool IsElementResult(CheckResultRow row)
-        {
-            // One of the two identifiers is enough to place a row in the element table. Null rows
-            // are never element rows.
-            return row != null && (row.ElementId.HasValue || !string.IsNullOrWhiteSpace(row.UniqueId));
-        }
-
-        private static void AddReportMessages(StackPanel panel, IList<CheckResultRow> messages)
-        {
-            var header = JalleFenTheme.Label($"Сообщения проверки · {messages.Count}", 12, JalleFenTheme.Muted, FontWeights.SemiBold);
-            header.Margin = new Thickness(16, 0, 16, 6);
-            panel.Children.Add(header);
-            var list = new WpfControls.ListBox
-            {
-                Tag = "report-messages",
-                ItemsSource = messages.Select(row => new ReportMessageItem(row)).ToList(),
-                MaxHeight = 180,
-                Background = JalleFenTheme.Background,
-                BorderThickness = new Thickness(0),
-                Margin = new Thickness(16, 0, 16, 12),
-                Padding = new Thickness(4),
-                HorizontalContentAlignment = HorizontalAlignment.Stretch
-            };
-            // Item scrolling plus recycling virtualization keeps long message lists cheap. Only
-            // visible items within the 180 px height get containers.
-            WpfControls.ScrollViewer.SetCanContentScroll(list, true);
-            WpfControls.ScrollViewer.SetHorizontalScrollBarVisibility(list, WpfControls.ScrollBarVisibility.Disabled);
-            WpfControls.ScrollViewer.SetVerticalScrollBarVisibility(list, WpfControls.ScrollBarVisibility.Auto);
-            WpfControls.VirtualizingPanel.SetIsVirtualizing(list, true);
-            WpfControls.VirtualizingPanel.SetVirtualizationMode(list, WpfControls.VirtualizationMode.Recycling);
-            var itemStyle = new Style(typeof(WpfControls.ListBoxItem));
-            itemStyle.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
-            itemStyle.Setters.Add(new Setter(Control.PaddingProperty, new Thickness(6, 4, 6, 4)));
-            itemStyle.Setters.Add(new Setter(Control.BorderThicknessProperty, new Thickness(0)));
-            list.ItemContainerStyle = itemStyle;
-            var item = new FrameworkElementFactory(typeof(StackPanel));
-            var status = new FrameworkElementFactory(typeof(TextBlock));
-            status.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(nameof(ReportMessageItem.StatusLabel)));
-            status.SetBinding(TextBlock.ForegroundProperty, new System.Windows.Data.Binding(nameof(ReportMessageItem.StatusBrush)));
-            status.SetValue(TextBlock.FontWeightProperty, FontWeights.SemiBold);
-            status.SetValue(TextBlock.FontSizeProperty, 11d);
-            item.AppendChild(status);
-            var text = new FrameworkElementFactory(typeof(TextBlock));
-            text.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding(nameof(ReportMessageItem.Text)));
-            text.SetValue(TextBlock.TextWrappingProperty, TextWrapping.Wrap);
-            text.SetValue(TextBlock.FontSizeProperty, 12d);
-            text.SetValue(TextBlock.ForegroundProperty, JalleFenTheme.Text);
-            item.AppendChild(text);
-            list.ItemTemplate = new DataTemplate { VisualTree = item };
-            WpfAutomation.AutomationProperties.SetName(list, "Сообщения проверки без привязки к элементам");
-            panel.Children.Add(list);
-        }
-
         private static string GetReportCategory(CheckResultRow row)
         {
             // Null, empty and whitespace-only categories all map to one bucket. Filtering and

@@ -18,12 +18,6 @@ namespace BimModelChecker.UI
     /// </summary>
     public partial class CheckerWindow : Window
     {
-        private static readonly HashSet<string> RetiredDuplicateChecks = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-        {
-            "AR-GEO-002", "KR-CAT-002", "VK-SAN-002", "VK-WAT-002",
-            "VK-EQP-002", "OV-EQP-002", "TX-EQP-002"
-        };
-
         private Button CreateSmallActionButton(string text, RoutedEventHandler handler)
         {
             var button = JalleFenTheme.Button(text, handler, false, false);
@@ -282,13 +276,6 @@ namespace BimModelChecker.UI
             finally { _updatingGroupSelection = false; }
         }
 
-        private class CheckGroupSpec
-        {
-            public string Title { get; set; }
-            public string ReportTitle { get; set; }
-            public List<CheckSpec> Checks { get; set; }
-        }
-
         private class CheckSpec
         {
             public string Id { get; set; }
@@ -302,36 +289,6 @@ namespace BimModelChecker.UI
             public bool DefaultSelected { get; set; } = true;
             public string ReportHint { get; set; }
             public IEnumerable<string> DescriptionLines { get; set; }
-        }
-        private class VisualStatus
-        {
-            public VisualStatus(string label, string background, string foreground, string border)
-            {
-                Label = label;
-                // Each colour string must be parseable by ColorConverter, otherwise construction
-                // throws.
-                Background = (Color)ColorConverter.ConvertFromString(background);
-                Foreground = (Color)ColorConverter.ConvertFromString(foreground);
-                Border = (Color)ColorConverter.ConvertFromString(border);
-            }
-
-            public string Label { get; }
-            public Color Background { get; }
-            public Color Foreground { get; }
-            public Color Border { get; }
-        }
-
-        private sealed class ReportGroup
-        {
-            public CheckGroupSpec Spec { get; set; }
-            public List<ReportCheck> Checks { get; set; }
-        }
-
-        private sealed class ReportCheck
-        {
-            public CheckSpec Spec { get; set; }
-            public List<CheckResultRow> Summaries { get; set; }
-            public CheckResultRow Summary { get; set; }
         }
 
         private sealed class ReportDetailItem
@@ -353,31 +310,6 @@ namespace BimModelChecker.UI
             /// Showing an element needs a non-blank unique id; the element id alone is not enough.
             /// </summary>
             public bool CanShow => !string.IsNullOrWhiteSpace(Original.UniqueId);
-        }
-
-        private sealed class ReportMessageItem
-        {
-            public ReportMessageItem(CheckResultRow original)
-            {
-                Original = original;
-            }
-
-            public CheckResultRow Original { get; }
-            public string StatusLabel => CheckStatuses.GetLabel(Original.Status);
-            public System.Windows.Media.Brush StatusBrush => new SolidColorBrush(GetVisualStatus(Original).Foreground);
-            public string Text
-            {
-                get
-                {
-                    var prefix = string.IsNullOrWhiteSpace(Original.ParameterName) ? string.Empty : Original.ParameterName + ": ";
-                    // When there is no message, the status description is used; current and
-                    // expected values are appended only when non-blank.
-                    var message = prefix + (Original.Message ?? CheckStatuses.GetDescription(Original.Status));
-                    if (!string.IsNullOrWhiteSpace(Original.CurrentValue)) message += " Значение: " + Original.CurrentValue + ".";
-                    if (!string.IsNullOrWhiteSpace(Original.ExpectedValue)) message += " Ожидается: " + Original.ExpectedValue + ".";
-                    return message;
-                }
-            }
         }
     }
 }

@@ -17,48 +17,6 @@ namespace BimModelChecker.UI
 {
     public partial class CheckerWindow : Window
     {
-        private readonly JsonChecksetService _jsonService = new JsonChecksetService();
-        private readonly RuleEngine _ruleEngine = new RuleEngine();
-        private readonly CsvExporter _csvExporter = new CsvExporter();
-        private readonly ResultSummaryService _summaryService = new ResultSummaryService();
-        private readonly CorporateEirService _eirService = new CorporateEirService();
-        private readonly RevitExternalEventHandler _externalEventHandler = new RevitExternalEventHandler();
-        private readonly JsonDataSerializer _serializer = new JsonDataSerializer { MaxJsonLength = int.MaxValue };
-        private readonly ObservableCollection<CheckResultRow> _rows = new ObservableCollection<CheckResultRow>();
-        private readonly Dictionary<string, string> _parameterMappings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private readonly ParameterMappingProfileService _parameterProfileService = new ParameterMappingProfileService();
-        private readonly Dictionary<string, CheckBox> _checkBoxes = new Dictionary<string, CheckBox>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, IList<string>> _checkBoxRuleIds = new Dictionary<string, IList<string>>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, Button> _disciplineButtons = new Dictionary<string, Button>(StringComparer.OrdinalIgnoreCase);
-        private IList<CheckResultRow> _lastDetailRows = new List<CheckResultRow>();
-        private IList<CheckResultRow> _lastSummaryRows = new List<CheckResultRow>();
-        private string _reportFilter = "All";
-        private string _selectedDiscipline = "AR";
-        private CorporateEirSettings _eirSettings = new CorporateEirSettings();
-        private ModelHealthSettings _modelHealthSettings = new ModelHealthSettings();
-        private readonly List<long> _selectedPhaseIds = new List<long>();
-        private readonly Dictionary<string, bool> _selectionState = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<CheckGroupSpec, CheckBox> _groupCheckBoxes = new Dictionary<CheckGroupSpec, CheckBox>();
-        private readonly Dictionary<CheckGroupSpec, TextBlock> _groupCounts = new Dictionary<CheckGroupSpec, TextBlock>();
-
-        internal CheckerWindow()
-        {
-            Title = "JalleFenManager";
-            JalleFenTheme.Apply(this);
-            Width = 1100;
-            Height = 900;
-            MinWidth = 900;
-            MinHeight = 700;
-            WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            Content = BuildContent();
-            ConfigureHelpCommand();
-
-            Closed += delegate
-            {
-                _externalEvent?.Dispose();
-            };
-        }
-
         /// <summary>
         /// Turning the phase filter on with nothing selected opens the phase dialog at once; if the
         /// user cancels or picks nothing, the checkbox is unchecked again.
@@ -72,81 +30,6 @@ namespace BimModelChecker.UI
             }
 
             UpdatePhaseFilterState();
-        }
-
-        private bool OpenPhaseSelectionDialog()
-        {
-            var rows = BuildPhaseSelectionRows();
-            if (rows.Count == 0)
-            {
-                MessageBox.Show(this, "В активном документе не найдены стадии проекта.", "JalleFenManager", MessageBoxButton.OK, MessageBoxImage.Information);
-                return false;
-            }
-
-            var dialog = new PhaseSelectionWindow(rows) { Owner = this };
-            // Cancel and an empty selection are treated alike: the previous _selectedPhaseIds are
-            // kept and only the summary text is refreshed.
-            if (dialog.ShowDialog() != true || dialog.SelectedPhaseIds.Count == 0)
-            {
-                UpdatePhaseFilterState();
-                return false;
-            }
-
-            _selectedPhaseIds.Clear();
-            _selectedPhaseIds.AddRange(dialog.SelectedPhaseIds);
-            UpdatePhaseFilterState();
-            return true;
-        }
-
-        private IList<PhaseSelectionRow> BuildPhaseSelectionRows()
-        {
-            var document = _uiDocument?.Document;
-            if (document == null)
-            {
-                return new List<PhaseSelectionRow>();
-            }
-
-            var selected = new HashSet<long>(_selectedPhaseIds);
-            var rows = new List<PhaseSelectionRow>();
-            foreach (Phase phase in document.Phases)
-            {
-                // -1 is used when the phase id cannot be read; the same fallback is used in
-                // BuildSelectedPhaseSummary so lookups stay consistent.
-                var id = RevitId.Value(phase.Id, -1L);
-                rows.Add(new PhaseSelectionRow
-                {
-                    Id = id,
-                    Name = phase.Name,
-                    IsSelected = selected.Count == 0 || selected.Contains(id)
-                });
-            }
-
-            return rows;
-        }
-
-        private void UpdatePhaseFilterState()
-        {
-            var enabled = _usePhasesCheckBox?.IsChecked == true;
-            if (_selectPhasesButton != null)
-            {
-                _selectPhasesButton.IsEnabled = enabled;
-            }
-
-            if (_phaseSummary == null)
-            {
-                return;
-            }
-
-            if (!enabled)
-            {
-                _phaseSummary.Text = "Стадии не учитываются";
-                return;
-            }
-
-            var selectedPhases = BuildSelectedPhaseSummary();
-            _phaseSummary.Text = string.IsNullOrWhiteSpace(selectedPhases)
-                ? "Стадии не выбраны"
-                : "Выбрано: " + selectedPhases;
         }
 
         private string BuildSelectedPhaseSummary()
@@ -193,14 +76,6 @@ namespace BimModelChecker.UI
                 _selectedDiscipline,
                 GetStageSpecs().Count,
                 GetStageSpecs().SelectMany(g => g.Checks).Count());
-        }
-
-        private void ApplyDisciplineButtonStates()
-        {
-            foreach (var item in _disciplineButtons)
-            {
-                UpdateDisciplineButton(item.Value, string.Equals(item.Key, _selectedDiscipline, StringComparison.OrdinalIgnoreCase));
-            }
         }
 
         private static void UpdateDisciplineButton(Button button, bool selected)
@@ -255,66 +130,12 @@ namespace BimModelChecker.UI
             }
         }
 
-        /// <summary>
-        /// The built-in checkset file is rewritten from code on every load and then read back
-        /// through the normal JSON path, so local edits to that file do not survive.
-        /// </summary>
-        private void TryLoadDefaultCheckset()
-        {
-            try
-            {
-                LoadModelHealthSettings();
-                var path = GetBundledChecksetPath();
-                SaveBundledCheckset(path);
-                LoadCheckset(path);
-            }
-            catch (Exception ex)
-            {
-                ShowEmptyView();
-                MessageBox.Show(this, ex.Message, "Ошибка встроенного набора проверок", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-        }
-
         private string GetBundledChecksetPath()
         {
             var directory = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 "BIMCareChecker");
             return Path.Combine(directory, "BIMCareChecker_Checkset.json");
-        }
-
-        private void SaveBundledCheckset(string path)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            // UTF8Encoding(true) writes a byte order mark, which helps editors detect the Cyrillic
-            // text correctly.
-            File.WriteAllText(path, _jsonService.ToJson(BuildBundledCheckset()), new UTF8Encoding(true));
-        }
-
-        private Checkset BuildBundledCheckset()
-        {
-            var checkset = new Checkset
-            {
-                schemaVersion = "1.0",
-                checksetId = "BIMCareChecker.Revit2022",
-                checksetName = "BIMCareChecker встроенный набор проверок",
-                discipline = "ALL",
-                description = "Встроенный пользовательский набор проверок BIMCareChecker. Файл пересоздается из кода при загрузке плагина.",
-                language = "ru-RU",
-                globalParameters = BuildDefaultGlobalParameters(),
-                categorySets = new Dictionary<string, object>(),
-                checks = new List<CheckDefinition>()
-            };
-
-            AddChecks(checkset, BuildArChecks());
-            AddChecks(checkset, BuildKrChecks());
-            AddChecks(checkset, BuildVkChecks());
-            AddChecks(checkset, BuildPtChecks());
-            AddChecks(checkset, BuildOvChecks());
-            AddChecks(checkset, BuildEomChecks());
-            AddChecks(checkset, BuildSsChecks());
-            AddChecks(checkset, BuildTxChecks());
-            return checkset;
         }
 
         private static Dictionary<string, object> BuildDefaultGlobalParameters()
@@ -324,27 +145,6 @@ namespace BimModelChecker.UI
             values["forbiddenAuxiliaryLevelNameRegex"] = "(?i).*(врем|рабоч|aux|temp|ref|коп|копия|ось|разбив).*";
             values["allowedGenericModelTypeNameRegex"] = "(?i).*(задание|контроль|координац|отверст|проем|проём|зона|условн).*";
             return values;
-        }
-
-        /// <summary>
-        /// Checks are merged by id, ignoring case. A later check with the same id replaces the
-        /// earlier one in place and keeps its position. For example, if an "AR" builder and a "KR"
-        /// builder both define "X1", the KR version wins.
-        /// </summary>
-        private static void AddChecks(Checkset checkset, IEnumerable<CheckDefinition> checks)
-        {
-            foreach (var check in checks)
-            {
-                var index = checkset.checks.FindIndex(c => string.Equals(c.id, check.id, StringComparison.OrdinalIgnoreCase));
-                if (index >= 0)
-                {
-                    checkset.checks[index] = check;
-                }
-                else
-                {
-                    checkset.checks.Add(check);
-                }
-            }
         }
 
         private void LoadJson(object sender, RoutedEventArgs e)
@@ -574,49 +374,6 @@ namespace BimModelChecker.UI
         }
 
         /// <summary>
-        /// A checkbox can stand for several rule ids through _checkBoxRuleIds; otherwise its own
-        /// key is the rule id. Ids that FindCheck cannot resolve are dropped, and duplicates
-        /// collapse case-insensitively.
-        /// </summary>
-        private ISet<string> GetSelectedCheckIds()
-        {
-            return _checkBoxes
-                .Where(kv => kv.Value.IsChecked == true)
-                .SelectMany(kv => _checkBoxRuleIds.TryGetValue(kv.Key, out var ids)
-                    ? ids
-                    : new[] { kv.Key })
-                .Where(id => FindCheck(id) != null)
-                .ToHashSet(StringComparer.OrdinalIgnoreCase);
-        }
-
-        private void ShowAllElements(IEnumerable<CheckResultRow> details)
-        {
-            // The rows are copied to a list now, because the Revit-side action runs later and the
-            // source collection may change before then.
-            var snapshot = details?.ToList() ?? new List<CheckResultRow>();
-            RunInRevitContext(_ => ShowAllElementsCore(snapshot));
-        }
-
-        private void ShowAllElementsCore(IEnumerable<CheckResultRow> details)
-        {
-            // Elements are found by UniqueId; rows whose element no longer exists in the document
-            // are skipped without a message.
-            var ids = details
-                .Where(r => !string.IsNullOrWhiteSpace(r.UniqueId))
-                .Select(r => _uiDocument.Document.GetElement(r.UniqueId))
-                .Where(e => e != null)
-                .Select(e => e.Id)
-                .ToList();
-
-            if (ids.Count == 0)
-            {
-                return;
-            }
-
-            SelectAndShowElements(ids);
-        }
-
-        /// <summary>
         /// Each element id is copied once, one per line. The clipboard is left unchanged when no
         /// row has an element id.
         /// </summary>
@@ -688,11 +445,6 @@ namespace BimModelChecker.UI
             {
                 ShowElement(row);
             }
-        }
-
-        private void ShowElement(CheckResultRow row)
-        {
-            RunInRevitContext(_ => ShowElementCore(row));
         }
     }
 }

@@ -155,30 +155,6 @@ namespace BimModelChecker.UI
             };
         }
 
-        private CheckDefinition BuildVkDiameterCheck()
-        {
-            return new CheckDefinition
-            {
-                id = "VK-WAT-001",
-                groupId = "G04_WATER_SUPPLY",
-                name = "Диаметры труб заданы",
-                description = "Проверяет, что у труб задан диаметр.",
-                enabled = true,
-                required = true,
-                severity = "Error",
-                automation = "automatic",
-                target = new Dictionary<string, object> { ["scope"] = "Document", ["categories"] = new[] { "OST_PipeCurves" } },
-                rule = new Dictionary<string, object>
-                {
-                    ["type"] = "parameterGreaterThan",
-                    ["name"] = "Diameter",
-                    ["aliases"] = new[] { "Диаметр" },
-                    ["value"] = 0
-                },
-                failureMessage = "У трубы не задан диаметр."
-            };
-        }
-
         /// <summary>
         /// The argument order differs from BuildMepSystemCheck, which takes groupId before name.
         /// Swapping them here would store the name as the group.
@@ -298,17 +274,6 @@ namespace BimModelChecker.UI
                 rule = new Dictionary<string, object> { ["type"] = "cadImportCount", ["onlyNotLinked"] = true },
                 failureMessage = "Найдены CAD-импорты в модели: {count}."
             };
-        }
-
-        /// <summary>
-        /// Reuses the parameterless definition and only replaces its id, so every other field stays
-        /// as that builder sets it.
-        /// </summary>
-        private CheckDefinition BuildPinnedElementsCheck(string id)
-        {
-            var check = BuildPinnedElementsCheck();
-            check.id = id;
-            return check;
         }
 
         /// <summary>
@@ -436,93 +401,6 @@ namespace BimModelChecker.UI
             };
         }
 
-        /// <summary>
-        /// Rebuilds the two EIR checks from the current settings. It can run more than once, so the
-        /// old ones are removed first. The duplicate flag is reset before the early return so it
-        /// never carries over from a previous run.
-        /// </summary>
-        private void ApplyEirSettings(bool throwOnError)
-        {
-            // Without this removal, every re-apply would append another copy of both EIR checks to
-            // the checkset.
-            RemoveEirCheck();
-            _customEirDuplicatesBase = false;
-            if (_checkset == null)
-            {
-                return;
-            }
-
-            CorporateEirMatrix matrix = null;
-            CorporateEirMatrix customMatrix = null;
-            IList<CorporateEirMappingRow> mapping = null;
-            IList<CorporateEirMappingRow> customMapping = null;
-            // A failed base load leaves matrix or mapping null. Nothing here stops on that: the
-            // EIR checks below are still added, and the custom block still runs.
-            try
-            {
-                matrix = _eirService.LoadMatrix(_eirSettings.MatrixPath);
-                mapping = _eirService.LoadMapping(_eirSettings.MappingPath);
-                // When the matrix has no section code, the map is built for "АР".
-                foreach (var pair in _eirService.BuildAttributeParameterMap(mapping,
-                             matrix?.sectionCode ?? "АР", false))
-                {
-                    // `== true` makes a null profile or null Rows count as "no row". Any key
-                    // already present in the profile, compared ignoring case, is left untouched.
-                    var existing = _parameterProfile?.Rows?.Any(row => string.Equals(row.Key, pair.Key, StringComparison.OrdinalIgnoreCase)) == true;
-                    // The installation default is an identity mapping. Migrate it to the selected corporate
-                    // export parameter without overwriting any deliberate user or project override.
-                    if (!existing && (!_parameterMappings.ContainsKey(pair.Key) ||
-                                      string.Equals(_parameterMappings[pair.Key], pair.Key, StringComparison.OrdinalIgnoreCase)))
-                    {
-                        _parameterMappings[pair.Key] = pair.Value;
-                    }
-                }
-            }
-            catch
-            {
-            }
-
-            // The custom set loads on its own, so a broken custom file does not undo the mappings
-            // merged above.
-            try
-            {
-                customMatrix = _eirService.LoadMatrix(_eirSettings.CustomRequirementsPath);
-                customMapping = _eirService.LoadMapping(_eirSettings.CustomMappingPath);
-                // The equivalence flag is only computed when the base matrix and mapping both
-                // loaded. Otherwise it keeps the false set at the top.
-                if (matrix != null && mapping != null)
-                {
-                    _customEirDuplicatesBase = EirSetsAreEquivalent(matrix, mapping, customMatrix, customMapping);
-                }
-            }
-            catch
-            {
-            }
-
-            // The base check is added even when the matrix failed to load, in which case null is
-            // passed to the builder.
-            _checkset.checks.Add(_eirService.BuildEirCheckDefinition(_eirSettings, matrix));
-            var customCheck = _eirService.BuildCustomCheckDefinition(_eirSettings, customMatrix);
-            // The custom mapping path is written into the rule after it is built, replacing any
-            // "mappingPath" the builder set.
-            customCheck.rule["mappingPath"] = _eirSettings.CustomMappingPath;
-            _checkset.checks.Add(customCheck);
-            // Reconciling runs last, so the profile sees the mappings merged above.
-            if (_parameterProfile != null)
-            {
-                ReconcileParameterProfile();
-            }
-        }
-
-        private void RemoveEirCheck()
-        {
-            // Matches AR-EIR-001 and AR-EIR-002 ignoring case. Any check with these ids is
-            // dropped, whichever code added it.
-            _checkset?.checks?.RemoveAll(c =>
-                string.Equals(c.id, "AR-EIR-001", StringComparison.OrdinalIgnoreCase) ||
-                string.Equals(c.id, "AR-EIR-002", StringComparison.OrdinalIgnoreCase));
-        }
-
         private static string GetEirSettingsPath()
         {
             // Per-user roaming application data folder, shared by every checkset the user opens.
@@ -617,43 +495,6 @@ namespace BimModelChecker.UI
             }
         }
 
-        private void LoadParameterMappings()
-        {
-            var path = GetParameterMappingPath();
-            // A checkset with no file path has no mapping file, so the profile is only reconciled
-            // in memory from the current mappings.
-            _parameterProfile = string.IsNullOrWhiteSpace(path)
-                ? _parameterProfileService.Reconcile(null, _parameterMappings)
-                : _parameterProfileService.Load(path, _parameterMappings);
-            ApplyParameterProfile();
-        }
-
-        private void SaveParameterMappings()
-        {
-            var path = GetParameterMappingPath();
-            // Nothing is saved for a checkset that has no file path yet.
-            if (string.IsNullOrWhiteSpace(path))
-            {
-                return;
-            }
-
-            // Reconciling first makes the saved profile match the mappings as they are now.
-            ReconcileParameterProfile();
-            _parameterProfileService.Save(path, _parameterProfile);
-        }
-
-        private string GetParameterMappingPath()
-        {
-            // The map file sits next to the checkset: "checks.json" gives
-            // "checks.json.parameter-map.json".
-            return string.IsNullOrWhiteSpace(_checksetPath) ? null : _checksetPath + ".parameter-map.json";
-        }
-
-        private CheckDefinition FindCheck(string id)
-        {
-            return _checkset?.checks?.FirstOrDefault(c => string.Equals(c.id, id, StringComparison.OrdinalIgnoreCase));
-        }
-
         /// <summary>
         /// Lazy, and yields duplicates when several checks name the same parameter. Callers must
         /// dedupe.
@@ -735,61 +576,6 @@ namespace BimModelChecker.UI
             }
 
             return GetDictionaryValue(source, "parameter");
-        }
-
-        private static object GetDictionaryObject(Dictionary<string, object> source, string key)
-        {
-            object result;
-            return source != null && source.TryGetValue(key, out result) ? result : null;
-        }
-
-        private static string GetDictionaryValue(Dictionary<string, object> source, string key)
-        {
-            var result = GetDictionaryObject(source, key);
-            // Non-string values are turned into text with ToString, so a number 0 becomes "0". A
-            // missing key or null value gives an empty string.
-            return result == null ? string.Empty : result.ToString();
-        }
-
-        /// <summary>
-        /// Any unrecognized or null discipline falls back to the AR specs. BuildWindowTitle uses
-        /// the same fallback, so a new discipline must be added to both.
-        /// </summary>
-        private IList<CheckGroupSpec> GetRawStageSpecs()
-        {
-            if (string.Equals(_selectedDiscipline, "KR", StringComparison.OrdinalIgnoreCase))
-            {
-                return GetKrStageSpecs();
-            }
-
-            if (string.Equals(_selectedDiscipline, "VK", StringComparison.OrdinalIgnoreCase))
-            {
-                return GetVkStageSpecs();
-            }
-
-            if (string.Equals(_selectedDiscipline, "PT", StringComparison.OrdinalIgnoreCase))
-            {
-                return GetPtStageSpecs();
-            }
-
-            if (string.Equals(_selectedDiscipline, "OV", StringComparison.OrdinalIgnoreCase))
-            {
-                return GetOvStageSpecs();
-            }
-
-            if (string.Equals(_selectedDiscipline, "EOM", StringComparison.OrdinalIgnoreCase))
-            {
-                return GetEomStageSpecs();
-            }
-
-            if (string.Equals(_selectedDiscipline, "TX", StringComparison.OrdinalIgnoreCase))
-            {
-                return GetTxStageSpecs();
-            }
-
-            return string.Equals(_selectedDiscipline, "SS", StringComparison.OrdinalIgnoreCase)
-                ? GetSsStageSpecs()
-                : GetArStageSpecs();
         }
 
         /// <summary>

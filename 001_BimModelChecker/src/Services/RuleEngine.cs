@@ -528,7 +528,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
         var parameter=element.get_Parameter(domain=="Piping"?BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM:BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM);
         return parameter!=null && parameter.StorageType==StorageType.ElementId && _doc.GetElement(parameter.AsElementId()) is MEPSystemType type ? type.SystemClassification.ToString() : null;
     }
-    private string GetSystemName(Element element){return string.Join("; ",ReadMepEvidence(element).Systems.GroupBy(s=>s.Id).Select(g=>g.First().Name));}
+    private string GetSystemName(Element element){return string.Join("; ",ReadMepEvidence(element,false).Systems.GroupBy(s=>s.Id).Select(g=>g.First().Name));}
     private List<CheckResultRow> RunPipeSlopeAssigned(CheckDefinition check)
     {
         if(!TryMepOptions(check,out var options,out string configurationError)) return new List<CheckResultRow>{CreateCheckRow(check,"ConfigurationError",configurationError)};

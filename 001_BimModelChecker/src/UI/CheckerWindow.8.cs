@@ -13,11 +13,6 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
-using BimModelChecker.Core.Export;
-using BimModelChecker.Core.Checks;
-using BimModelChecker.Core.Models;
-using BimModelChecker.Core.Services;
-using Forms = System.Windows.Forms;
 
 
 namespace BimModelChecker.UI;

@@ -326,13 +326,6 @@ public partial class CheckerWindow : Window
                 }
     };
 
-    /// <summary>
-    /// The help file is resolved next to the add-in assembly, in a Help subfolder. The
-    /// null-forgiving operator assumes Location has a directory part. If the assembly were loaded
-    /// without a file location, GetDirectoryName would return null and Path.Combine would throw.
-    /// </summary>
-    private static string GetLocalHelpPath() => Path.Combine(Path.GetDirectoryName(typeof(CheckerWindow).Assembly.Location)!, "Help", "index.html");
-
     private void ConfigureHelpCommand()
     {
         // The command binding supplies the handler and the key binding below supplies the gesture.

@@ -10,6 +10,7 @@ using BimModelChecker.Services;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using FontFamily = System.Windows.Media.FontFamily;
+using Grid = System.Windows.Controls.Grid;
 
 namespace BimModelChecker.UI;
 

@@ -13,7 +13,7 @@ using BimModelChecker.Services;
 
 namespace BimModelChecker.UI
 {
-    public class EirMappingWindow : Window
+    public partial class EirMappingWindow : Window
     {
         private readonly CorporateEirMatrix _sourceMatrix;
         private readonly CorporateEirService _eirService = new CorporateEirService();
@@ -66,11 +66,6 @@ namespace BimModelChecker.UI
         }
 
         public ObservableCollection<MappingEditRow> Rows { get; }
-
-        public string MappingPath
-        {
-            get { return _mappingPath; }
-        }
 
         public IEnumerable<string> AvailableParameterNames
         {
@@ -196,28 +191,6 @@ namespace BimModelChecker.UI
             return new DataTemplate { VisualTree = comboFactory };
         }
 
-        private static Style BuildColumnHeaderStyle()
-        {
-            var style = new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader));
-            style.Setters.Add(new Setter(BackgroundProperty, BrushFromRgb(247, 248, 250)));
-            style.Setters.Add(new Setter(ForegroundProperty, BrushFromRgb(31, 35, 40)));
-            style.Setters.Add(new Setter(FontWeightProperty, FontWeights.SemiBold));
-            style.Setters.Add(new Setter(PaddingProperty, new Thickness(6, 4, 6, 4)));
-            style.Setters.Add(new Setter(BorderBrushProperty, BrushFromRgb(180, 184, 191)));
-            style.Setters.Add(new Setter(BorderThicknessProperty, new Thickness(0, 0, 1, 1)));
-            return style;
-        }
-
-        private static Style BuildCellStyle()
-        {
-            var style = new Style(typeof(DataGridCell));
-            style.Setters.Add(new Setter(PaddingProperty, new Thickness(4, 0, 4, 0)));
-            style.Setters.Add(new Setter(BorderBrushProperty, BrushFromRgb(200, 204, 210)));
-            style.Setters.Add(new Setter(BorderThicknessProperty, new Thickness(0, 0, 1, 1)));
-            style.Setters.Add(new Setter(VerticalContentAlignmentProperty, VerticalAlignment.Center));
-            return style;
-        }
-
         private static SolidColorBrush BrushFromRgb(byte r, byte g, byte b)
         {
             return new SolidColorBrush(Color.FromRgb(r, g, b));
@@ -261,22 +234,6 @@ namespace BimModelChecker.UI
             SaveTo(_mappingPath);
         }
 
-        private void SaveAs(object sender, RoutedEventArgs e)
-        {
-            var dialog = new SaveFileDialog
-            {
-                Title = "Сохранить пользовательский маппинг EIR",
-                Filter = "JSON files (*.json)|*.json|All files (*.*)|*.*",
-                FileName = BuildDefaultFileName(_mappingPath),
-                InitialDirectory = GetInitialDirectory(_mappingPath)
-            };
-
-            if (dialog.ShowDialog(this) == true)
-            {
-                SaveTo(dialog.FileName);
-            }
-        }
-
         /// <summary>
         /// Every row is written, including those with an empty parameter name, so the saved file
         /// lists all attributes of the matrix.
@@ -311,23 +268,6 @@ namespace BimModelChecker.UI
             };
             button.Click += handler;
             return button;
-        }
-
-        /// <summary>
-        /// The current file's base name is reused with a .json extension. For example,
-        /// "C:\m\eir.txt" gives "eir.json". Invalid file name characters are replaced with '_'.
-        /// </summary>
-        private static string BuildDefaultFileName(string path)
-        {
-            var fileName = string.IsNullOrWhiteSpace(path)
-                ? "eir-custom-mapping.json"
-                : Path.GetFileNameWithoutExtension(path) + ".json";
-            foreach (var invalid in Path.GetInvalidFileNameChars())
-            {
-                fileName = fileName.Replace(invalid, '_');
-            }
-
-            return fileName;
         }
 
         /// <summary>

@@ -10,12 +10,8 @@ namespace BimModelChecker.UI;
 /// Shared WPF styling for the Revit checker window. Matches the app's
 /// indigo brand without affecting other Revit dialogs.
 /// </summary>
-public static class JalleFenTheme
+public static partial class JalleFenTheme
 {
-    /// <summary>
-    /// Brushes are frozen once at type load and shared by every window and control that uses them.
-    /// </summary>
-    public static readonly Brush Background = ColorBrush("#F5F5FC");
     public static readonly Brush Surface = ColorBrush("#FFFFFF");
     public static readonly Brush Text = ColorBrush("#24243C");
     public static readonly Brush Muted = ColorBrush("#727189");
@@ -89,19 +85,6 @@ public static class JalleFenTheme
         // A null handler leaves the button without a Click handler, for the caller to wire later.
         if (handler != null) b.Click += handler;
         return b;
-    }
-
-    public static TextBlock Label(string text, double size = 13, Brush? foreground = null, FontWeight? weight = null)
-    {
-        return new TextBlock
-        {
-            Text = text,
-            FontSize = size,
-            Foreground = foreground ?? Text,
-            FontWeight = weight ?? FontWeights.Normal,
-            TextWrapping = TextWrapping.Wrap,
-            VerticalAlignment = VerticalAlignment.Center,
-        };
     }
 
     /// <summary>
