@@ -406,7 +406,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
     private string FormatMessage(CheckDefinition c,string count=null,string expected=null,string details=null){return(string.IsNullOrWhiteSpace(c.failureMessage)?c.name:c.failureMessage).Replace("{count}",count??string.Empty).Replace("{expected}",expected??string.Empty).Replace("{duplicateName}",details??string.Empty).Replace("{levelName}",details??string.Empty);}
     private bool IsEmpty(string value) { if(string.IsNullOrWhiteSpace(value)) return true; object v; return GetStringList(_checkset.globalParameters!=null&&_checkset.globalParameters.TryGetValue("emptyValues",out v)?v:new List<string>()).Any(e=>string.Equals(e,value,StringComparison.OrdinalIgnoreCase)); }
     private bool MatchesAny(string text,IList<string> keywords){return keywords==null||keywords.Count==0||keywords.Any(k=>text?.IndexOf(k,StringComparison.OrdinalIgnoreCase)>=0);}
-    private string ResolveString(string value){ if(string.IsNullOrWhiteSpace(value)||!value.StartsWith("$",StringComparison.Ordinal)) return value; string key=value.Substring(1); object result; if(_checkset?.globalParameters==null||!_checkset.globalParameters.TryGetValue(key,out result)||result==null) throw new RuleConfigurationException("Не задан глобальный параметр: "+value); return Convert.ToString(result); }
+    private string ResolveString(string value){ if(string.IsNullOrWhiteSpace(value)||!value.StartsWith("$",StringComparison.Ordinal)) return value; string key=value.Substring(1); object result; if(_checkset?.globalParameters==null||!_checkset.globalParameters.TryGetValue(key,out result)||result==null) throw new RuleConfigurationException("Не задан глобальный параметр: "+value); return Convert.ToString(result,System.Globalization.CultureInfo.InvariantCulture); }
     /// <summary>
     /// A "$name" item that names a global is expanded in place, whether that global is a list or a
     /// scalar. An unknown "$name" goes through ResolveString and throws.
@@ -482,7 +482,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
     private MepElementEvidence ReadMepEvidenceCore(Element element,bool connectivity,string[] domains,bool classifyConnectivity)
     {
         var evidence=new MepElementEvidence(); Func<string,bool> acceptsDomain=domain=>domains==null || domains.Length==0 || domains.Contains(domain);
-        long categoryId=RevitId.Value(element.Category?.Id,0); evidence.SystemNotApplicable=categoryId==(long)BuiltInCategory.OST_DuctCurves || categoryId==(long)BuiltInCategory.OST_DuctTerminal || categoryId==(long)BuiltInCategory.OST_PipeCurves || categoryId==(long)BuiltInCategory.OST_PipeFitting;
+        long categoryId=RevitId.Value(element.Category?.Id,0); evidence.SystemNotApplicable=categoryId==(long)BuiltInCategory.OST_CableTray || categoryId==(long)BuiltInCategory.OST_CableTrayFitting || categoryId==(long)BuiltInCategory.OST_Conduit || categoryId==(long)BuiltInCategory.OST_ConduitFitting;
         try{var curve=element as MEPCurve; var model=(element as FamilyInstance)?.MEPModel; var manager=curve?.ConnectorManager ?? model?.ConnectorManager;
             // Non-physical connectors are skipped unless they are electrical. Connectors outside
             // the accepted domains are still recorded, without system data, so policies can see
