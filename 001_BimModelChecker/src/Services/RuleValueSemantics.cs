@@ -36,7 +36,7 @@ internal static class RuleValueSemantics
             if (!double.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                 throw new RuleConfigurationException("Параметр правила «" + name + "» должен быть числом: " + text);
         }
-        else if (value is int || value is long || value is decimal || value is double || value is float)
+        else if (ValueConverter.IsNumber(value))
             number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
         else
             throw new RuleConfigurationException("Не задано числовое значение параметра правила «" + name + "».");

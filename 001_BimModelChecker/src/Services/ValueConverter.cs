@@ -99,6 +99,6 @@ internal static class ValueConverter
 
     internal static double FeetToDisplayMeters(double feet) => feet * 0.3048;
 
-    private static bool IsNumber(object value) =>
+    internal static bool IsNumber(object value) =>
         value is int || value is long || value is decimal || value is double || value is float;
 }

@@ -134,13 +134,8 @@ public class EirSettingsWindow : Window
         var categoryEditor = new StackPanel();
         categoryEditor.Children.Add(picker);
         categoryEditor.Children.Add(categoryButtons);
-        var left = new DockPanel { Margin = new Thickness(0, 0, 16, 0) };
-        var categoriesTitle = JalleFenTheme.Label("Категории", 14, weight: FontWeights.SemiBold);
-        DockPanel.SetDock(categoriesTitle, Dock.Top);
-        left.Children.Add(categoriesTitle);
-        DockPanel.SetDock(categoryEditor, Dock.Bottom);
-        left.Children.Add(categoryEditor);
-        left.Children.Add(categories);
+        var left = TitledList("Категории", categoryEditor, categories);
+        left.Margin = new Thickness(0, 0, 16, 0);
         Grid.SetRow(left, 1);
         grid.Children.Add(left);
 
@@ -186,13 +181,7 @@ public class EirSettingsWindow : Window
         var attributeEditor = new StackPanel();
         attributeEditor.Children.Add(fields);
         attributeEditor.Children.Add(attributeButtons);
-        var right = new DockPanel();
-        var attributesTitle = JalleFenTheme.Label("Атрибуты · галочка — обязателен для выбранной категории", 14, weight: FontWeights.SemiBold);
-        DockPanel.SetDock(attributesTitle, Dock.Top);
-        right.Children.Add(attributesTitle);
-        DockPanel.SetDock(attributeEditor, Dock.Bottom);
-        right.Children.Add(attributeEditor);
-        right.Children.Add(attributes);
+        var right = TitledList("Атрибуты · галочка — обязателен для выбранной категории", attributeEditor, attributes);
         Grid.SetRow(right, 1);
         Grid.SetColumn(right, 1);
         grid.Children.Add(right);
@@ -236,6 +225,19 @@ public class EirSettingsWindow : Window
             RefreshAttributes();
         });
         return grid;
+    }
+
+    /// <summary>A title on top, the editor at the bottom and the list filling the rest.</summary>
+    private static DockPanel TitledList(string title, UIElement editor, UIElement list)
+    {
+        var panel = new DockPanel();
+        var heading = JalleFenTheme.Label(title, 14, weight: FontWeights.SemiBold);
+        DockPanel.SetDock(heading, Dock.Top);
+        panel.Children.Add(heading);
+        DockPanel.SetDock(editor, Dock.Bottom);
+        panel.Children.Add(editor);
+        panel.Children.Add(list);
+        return panel;
     }
 
     private void Refresh()
