@@ -286,6 +286,20 @@ public class CorporateEirTests
     }
 
     [Fact]
+    public void Saving_WithTheCustomPathsUnset_WritesTheBaseSet()
+    {
+        using var folder = new TempFolder();
+        var settings = SaveProfile(folder, Matrix(), Mapping());
+        settings.CustomRequirementsPath = settings.CustomMappingPath = null!;
+        var session = EirEditingSession.Load(settings);
+        session.Eir.SetRequired("Двери", "Марка", true);
+
+        session.Save(settings);
+
+        Assert.True(_service.LoadMatrix(settings.MatrixPath).requirements.Single(r => r.categoryName == "Двери" && r.attributeName == "Марка").required);
+    }
+
+    [Fact]
     public void EmbeddedTemplates_SeedTheDisciplineFilesOnce_AndKeepTheUsersEdits()
     {
         using var appData = new AppDataScope("AR", "PT");

@@ -79,8 +79,9 @@ namespace BimModelChecker.Services
             var writes = new List<PendingWrite>();
             AddWrite(writes, settings.MatrixPath, Eir.MatrixJson, null);
             AddWrite(writes, settings.MappingPath, Eir.MappingJson, null);
-            AddWrite(writes, settings.CustomRequirementsPath, Custom.MatrixJson, null);
-            AddWrite(writes, settings.CustomMappingPath, Custom.MappingJson, null);
+            // Unset custom paths are left out of this check, as Load falls back to the main files.
+            if (!string.IsNullOrWhiteSpace(settings.CustomRequirementsPath)) AddWrite(writes, settings.CustomRequirementsPath, Custom.MatrixJson, null);
+            if (!string.IsNullOrWhiteSpace(settings.CustomMappingPath)) AddWrite(writes, settings.CustomMappingPath, Custom.MappingJson, null);
 
             var guarded = new List<PendingWrite>();
             // A file is skipped when its JSON equals the saved baseline. If the set changed and
