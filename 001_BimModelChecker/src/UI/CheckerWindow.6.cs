@@ -53,8 +53,8 @@ namespace BimModelChecker.UI
         }
 
         /// <summary>
-        /// Rebuilds the two EIR checks from the current settings. throwOnError is not consulted
-        /// here: load errors are always swallowed.
+        /// Rebuilds the two EIR checks from the current settings. With throwOnError, a failure to
+        /// load the base matrix or mapping reaches the caller; otherwise it is swallowed.
         /// </summary>
         private void ApplyEirSettings(bool throwOnError)
         {
@@ -72,9 +72,9 @@ namespace BimModelChecker.UI
             IList<CorporateEirMappingRow> mapping = null;
             IList<CorporateEirMappingRow> customMapping = null;
 
-            // Any failure while loading the base matrix or mapping is swallowed; matrix and
-            // mapping stay null (or partly set) and the EIR check is still added below with
-            // whatever matrix was obtained.
+            // Unless throwOnError is set, a failure while loading the base matrix or mapping is
+            // swallowed; matrix and mapping stay null (or partly set) and the EIR check is still
+            // added below with whatever matrix was obtained.
             try
             {
                 matrix = _eirService.LoadMatrix(_eirSettings.MatrixPath);
@@ -100,7 +100,7 @@ namespace BimModelChecker.UI
                     }
                 }
             }
-            catch
+            catch when (!throwOnError)
             {
             }
 
