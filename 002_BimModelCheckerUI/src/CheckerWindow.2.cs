@@ -76,8 +76,9 @@ namespace BimModelChecker.UI
 
         /// <summary>
         /// Picks the view to show elements in. It prefers the active view, then the first
-        /// non-template orthographic 3D view, then any non-template view that is not a sheet. It
-        /// returns null if none exists.
+        /// non-template orthographic 3D view, then any non-template graphical view that is not a
+        /// sheet; browsers, schedules and reports cannot be made active. It returns null if none
+        /// exists.
         /// </summary>
         private View GetSelectionView()
         {
@@ -94,7 +95,11 @@ namespace BimModelChecker.UI
             return new FilteredElementCollector(document)
                 .OfClass(typeof(View))
                 .Cast<View>()
-                .FirstOrDefault(v => !v.IsTemplate && !(v is ViewSheet));
+                .FirstOrDefault(v => !v.IsTemplate && !(v is ViewSheet) && new[]
+                {
+                    ViewType.FloorPlan, ViewType.CeilingPlan, ViewType.EngineeringPlan, ViewType.AreaPlan, ViewType.ThreeD,
+                    ViewType.Section, ViewType.Elevation, ViewType.Detail, ViewType.DraftingView, ViewType.Legend
+                }.Contains(v.ViewType));
         }
 
         /// <summary>
