@@ -219,18 +219,18 @@ namespace BimModelChecker.Services
                 return false;
             stream.Position = 0;
             var buffer = new byte[4096];
-            int remaining = 0;
+            int offset = 0;
             int read;
             while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
                 for (int i = 0; i < read; i++)
                 {
-                    if (buffer[i] != expected[remaining + i])
+                    if (buffer[i] != expected[offset + i])
                         return false;
                 }
-                remaining += read;
+                offset += read;
             }
-            return remaining == expected.Length;
+            return offset == expected.Length;
         }
 
         private static void Retry(Action action)

@@ -10,7 +10,7 @@ internal sealed class EirRunProgress
 {
     private readonly int _detailLimit;
     private readonly HashSet<long> _failedElements = new HashSet<long>();
-    private int _details;
+    private int _detailCount;
 
     internal EirRunProgress(int detailLimit)
     {
@@ -34,9 +34,9 @@ internal sealed class EirRunProgress
             return false;
         }
         _failedElements.Add(elementId);
-        if (_details < _detailLimit)
+        if (_detailCount < _detailLimit)
         {
-            _details++;
+            _detailCount++;
             return true;
         }
         OmittedDetails++;

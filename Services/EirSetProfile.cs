@@ -128,7 +128,7 @@ namespace BimModelChecker.Services
 
         public bool DeleteAttributes(System.Collections.Generic.IEnumerable<string> names)
         {
-            var selected = (names ?? System.Linq.Enumerable.Empty<string>()).Select(Clean).ToHashSetCompat();
+            var selected = (names ?? System.Linq.Enumerable.Empty<string>()).Select(Clean).ToHashSet(OrdinalIgnoreCase);
             if (!Matrix.attributes.Any(a => selected.Contains(Clean(a.attributeName)))) return false;
             _session.BeforeChange();
             Matrix.attributes.RemoveAll(a => selected.Contains(Clean(a.attributeName)));
@@ -163,7 +163,7 @@ namespace BimModelChecker.Services
 
         public bool DeleteCategories(System.Collections.Generic.IEnumerable<string> names)
         {
-            var selected = (names ?? System.Linq.Enumerable.Empty<string>()).Select(Clean).ToHashSetCompat();
+            var selected = (names ?? System.Linq.Enumerable.Empty<string>()).Select(Clean).ToHashSet(OrdinalIgnoreCase);
             if (!Matrix.categories.Any(c => selected.Contains(Clean(c)))) return false;
             _session.BeforeChange();
             Matrix.categories.RemoveAll(c => selected.Contains(Clean(c)));
@@ -262,11 +262,5 @@ namespace BimModelChecker.Services
         }
         private static string Clean(string value) => (value ?? string.Empty).Trim();
         private static bool Same(string left, string right) => string.Equals(Clean(left), Clean(right), System.StringComparison.OrdinalIgnoreCase);
-    }
-
-    internal static class EirSetExtensions
-    {
-        internal static System.Collections.Generic.HashSet<string> ToHashSetCompat(this System.Collections.Generic.IEnumerable<string> values)
-            => new(values, System.StringComparer.OrdinalIgnoreCase);
     }
 }

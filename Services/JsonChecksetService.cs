@@ -11,7 +11,7 @@ public class JsonChecksetService
     /// </summary>
     private readonly JsonDataSerializer _serializer = new()
     {
-        MaxJsonLength = 0x7fffffff,
+        MaxJsonLength = int.MaxValue,
         RecursionLimit = 256
     };
 

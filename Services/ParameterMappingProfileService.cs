@@ -202,13 +202,12 @@ namespace BimModelChecker.Services
 
         public Dictionary<string, string> BuildEngineMappings(ParameterMappingProfile profile)
         {
-            var result = CopyProfile(profile).Rows
+            return CopyProfile(profile).Rows
                 .Where(row => !row.IsCustom || !row.IsDeleted)
                 .ToDictionary(
                     row => row.Key,
                     row => row.IsDeleted ? String.Empty : row.RevitParameterName ?? String.Empty,
                     StringComparer.OrdinalIgnoreCase);
-            return result;
         }
 
         public static ParameterMappingRow CreateCustomRow(string displayName = "", string parameter = "")
@@ -334,9 +333,9 @@ namespace BimModelChecker.Services
             };
             // The preamble is written explicitly so the file always starts with a UTF-8 BOM; Load
             // strips it again.
-            var utf8Strict = new UTF8Encoding(true);
-            var targetBytes = utf8Strict.GetPreamble()
-                .Concat(utf8Strict.GetBytes(_serializer.Serialize(payload))).ToArray();
+            var utf8WithBom = new UTF8Encoding(true);
+            var targetBytes = utf8WithBom.GetPreamble()
+                .Concat(utf8WithBom.GetBytes(_serializer.Serialize(payload))).ToArray();
             var files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
             // The mapping file is skipped when its content is unchanged, which avoids rewriting it
             // needlessly.
@@ -352,8 +351,8 @@ namespace BimModelChecker.Services
                     throw new ArgumentException("Не задан путь дополнительного файла настроек.", "additionalTextFiles");
                 }
                 var extraPath = Path.GetFullPath(extra.Key);
-                var extraBytes = utf8Strict.GetPreamble()
-                    .Concat(utf8Strict.GetBytes(extra.Value ?? string.Empty)).ToArray();
+                var extraBytes = utf8WithBom.GetPreamble()
+                    .Concat(utf8WithBom.GetBytes(extra.Value ?? string.Empty)).ToArray();
                 // An extra file may target the mapping path only with identical bytes; otherwise
                 // the two contents would conflict.
                 if (string.Equals(extraPath, targetPath, StringComparison.OrdinalIgnoreCase)

@@ -60,18 +60,18 @@ public class ResultSummaryService
       var filled = Math.Min(total, Math.Max(0, rows.Max(row => row.FilledCount)));
       // Listed check ids are excluded from fill percentages even when their rule type is a fill
       // rule.
-      var isNumericCheck = FillRuleTypes.Contains(ruleType)
+      var isFillCheck = FillRuleTypes.Contains(ruleType)
         && !CountOnlyCheckIds.Contains(first.CheckId);
       var isCountValueCheck = CountValueRuleTypes.Contains(ruleType);
 
       // A fill check that passed with nothing to examine is reported as not applicable instead of
       // passed.
-      if (isNumericCheck && total == 0 && status == "Passed")
+      if (isFillCheck && total == 0 && status == "Passed")
         status = "NotApplicable";
 
       // Percentage exists only for fill checks with a non-zero total and a Passed, Failed or
       // Warning status; 7 of 8 gives 87.5.
-      var percent = isNumericCheck && total > 0 && (status == "Passed"
+      var percent = isFillCheck && total > 0 && (status == "Passed"
         || status == "Failed"
         || status == "Warning")
         ? 100.0 * filled / total
@@ -113,7 +113,7 @@ public class ResultSummaryService
         IssueCount = issues,
         FilledCount = filled,
         FilledPercent = percent,
-        CurrentValue = isNumericCheck
+        CurrentValue = isFillCheck
           ? total > 0 ? $"{filled}/{total}" : string.Empty
           : isCountValueCheck
             ? first.CurrentValue
@@ -169,12 +169,12 @@ public class ResultSummaryService
       return counted.Count > 0 ? counted.Max()
         : rows.All(row => CheckStatuses.IsConfirmedPass(row.Status)) ? 0 : (int?) null;
 
-    var elements = problems
+    var distinctElementCount = problems
       .Where(row => row.ElementId.HasValue || !string.IsNullOrWhiteSpace(row.UniqueId))
       .Select(row => row.ElementId.HasValue ? "i:" + row.ElementId.Value : "u:" + row.UniqueId)
       .Distinct(StringComparer.OrdinalIgnoreCase)
       .Count();
     // Failing rows with neither an element id nor a unique id each count as one issue.
-    return elements + problems.Count(row => !row.ElementId.HasValue && string.IsNullOrWhiteSpace(row.UniqueId));
+    return distinctElementCount + problems.Count(row => !row.ElementId.HasValue && string.IsNullOrWhiteSpace(row.UniqueId));
   }
 }

@@ -125,7 +125,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
     /// </summary>
     private List<CheckResultRow> RunBoundingBoxDistance(CheckDefinition check){double limit=RequiredNumeric(check.rule,"valueMeters",true); var rows=new List<CheckResultRow>(); int total=0,passed=0; foreach(var element in CollectElements(check)){ var box=element.get_BoundingBox(null); if(box==null){rows.Add(CreateElementRow(check,element,"NotApplicable","У элемента нет доступных габаритов.","Distance"));continue;} double distance=0; foreach(double x in new[]{box.Min.X,box.Max.X}) foreach(double y in new[]{box.Min.Y,box.Max.Y}) foreach(double z in new[]{box.Min.Z,box.Max.Z}) distance=Math.Max(distance,box.Transform.OfPoint(new XYZ(x,y,z)).GetLength()); double meters=ValueConverter.FeetToDisplayMeters(distance); total++; if(meters<=limit) passed++; else rows.Add(CreateElementRow(check,element,"Failed",$"Крайняя точка габаритов удалена от внутреннего начала координат примерно на {meters:0.##} м.","Distance",meters.ToString("R"),"<= "+limit+" м")); } if(rows.Count==0) rows=total==0?NotApplicable(check,"Нет применимых объектов для проверки."):Passed(check,"Проверка пройдена."); SetMetric(rows,total,passed); return rows; }
     private List<CheckResultRow> RunParameterExists(CheckDefinition check){var name=GetParameterDisplayName(check.rule); var aliases=GetAliases(check.rule); return RunElementCheck(check,e=>FindParameter(e,name,aliases)!=null,name,"Параметр существует");}
-    private List<CheckResultRow> RunParameterNotEmpty(CheckDefinition check){var name=GetParameterDisplayName(check.rule); var aliases=GetAliases(check.rule); return RunElementCheck(check,e=>{var p=FindParameter(e,name,aliases); return IsParameterFilled(p);},name,"Заполнено");}
+    private List<CheckResultRow> RunParameterNotEmpty(CheckDefinition check){var name=GetParameterDisplayName(check.rule); var aliases=GetAliases(check.rule); return RunElementCheck(check,e=>IsParameterFilled(FindParameter(e,name,aliases)),name,"Заполнено");}
     private List<CheckResultRow> RunAllParametersNotEmpty(CheckDefinition check){var requirements=GetRuleParameterRequirements(check); if(requirements.Count==0){string one=GetParameterDisplayName(check.rule); if(!string.IsNullOrWhiteSpace(one)) requirements.Add(new ParameterRequirement{Name=one,Aliases=GetAliases(check.rule)});} return RunParameterRequirementCheck(check,requirements,p=>IsParameterFilled(p),"Заполнено");}
     private List<CheckResultRow> RunParameterGreaterThan(CheckDefinition check){var name=GetParameterDisplayName(check.rule); var aliases=GetAliases(check.rule); double value=check.rule.ContainsKey("value")?RequiredNumeric(check.rule,"value"):0.0; var requirements=new List<ParameterRequirement>{new ParameterRequirement{Name=name,Aliases=aliases,MinValue=value}}; return RunParameterRequirementCheck(check,requirements,p=>p!=null && ValueConverter.ParameterToDouble(p)>value,"> "+value+" (внутренние единицы Revit)");}
     private List<CheckResultRow> RunAnyParameterGreaterThan(CheckDefinition check){var requirements=GetRuleParameterRequirements(check); double value=check.rule.ContainsKey("value")?RequiredNumeric(check.rule,"value"):0.0; return RunElementCheck(check,e=>requirements.Any(r=>{var p=FindParameter(e,r.Name,r.Aliases); double minimum=r.MinValue??value; return p!=null && ValueConverter.ParameterToDouble(p)>minimum;}),string.Join(" / ",requirements.Select(r=>r.Name)),"> "+value+" (внутренние единицы Revit)");}
@@ -140,7 +140,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
         }
         if(rows.Count==0) rows=total==0?NotApplicable(check,"Нет применимых объектов для проверки."):Passed(check,"Проверка пройдена."); SetMetric(rows,total,passed); return rows;
     }
-    private List<CheckResultRow> RunAnyParameterNotEmpty(CheckDefinition check){var requirements=GetRuleParameterRequirements(check); return RunElementCheck(check,e=>requirements.Any(r=>{var p=FindParameter(e,r.Name,r.Aliases); return IsParameterFilled(p);}),string.Join(" / ",requirements.Select(r=>r.Name)),"Заполнено");}
+    private List<CheckResultRow> RunAnyParameterNotEmpty(CheckDefinition check){var requirements=GetRuleParameterRequirements(check); return RunElementCheck(check,e=>requirements.Any(r=>IsParameterFilled(FindParameter(e,r.Name,r.Aliases))),string.Join(" / ",requirements.Select(r=>r.Name)),"Заполнено");}
 
     private List<CheckResultRow> RunParameterInList(CheckDefinition check){var name=GetParameterDisplayName(check.rule); var aliases=GetAliases(check.rule); var values=ResolveStringList(GetValue(check.rule,"values")); return RunElementCheck(check,e=>{var p=FindParameter(e,name,aliases); string current=ValueConverter.ParameterToString(p); return IsParameterFilled(p) && values.Any(v=>string.Equals(v.Trim(),current.Trim(),StringComparison.OrdinalIgnoreCase));},name,string.Join(", ",values));}
     private List<CheckResultRow> RunParameterNotInList(CheckDefinition check){var name=GetParameterDisplayName(check.rule); var aliases=GetAliases(check.rule); var values=ResolveStringList(GetValue(check.rule,"values")); return RunElementCheck(check,e=>{var p=FindParameter(e,name,aliases); string current=ValueConverter.ParameterToString(p); return IsParameterFilled(p) && !values.Any(v=>string.Equals(v.Trim(),current.Trim(),StringComparison.OrdinalIgnoreCase));},name,"Не: "+string.Join(", ",values));}
@@ -159,7 +159,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
     /// Links are grouped by type name. The first instance of each group is kept and every later one
     /// is reported as a duplicate, so three copies of one link give two issues.
     /// </summary>
-    private List<CheckResultRow> RunNoDuplicateRevitLinks(CheckDefinition check){var links=CollectElements(check).OfType<RevitLinkInstance>().ToList(); var duplicates=links.GroupBy(l=>ElementInfoService.GetTypeName(_doc,l)).Where(g=>g.Count()>1).SelectMany(g=>g.Skip(1)); var dupList=duplicates.Cast<Element>().ToList(); return links.Count==0?NotApplicable(check,"Нет применимых объектов для проверки."):BuildCountRows(check,dupList,0,"Дубли Revit-связей");}
+    private List<CheckResultRow> RunNoDuplicateRevitLinks(CheckDefinition check){var links=CollectElements(check).OfType<RevitLinkInstance>().ToList(); var duplicates=links.GroupBy(l=>ElementInfoService.GetTypeName(_doc,l)).Where(g=>g.Count()>1).SelectMany(g=>g.Skip(1)).Cast<Element>().ToList(); return links.Count==0?NotApplicable(check,"Нет применимых объектов для проверки."):BuildCountRows(check,duplicates,0,"Дубли Revit-связей");}
     /// <summary>
     /// The Mark lookup also accepts the alias "Марка".
     /// </summary>
@@ -181,13 +181,13 @@ namespace BimModelChecker.Services { public class RuleEngine {
         var mapping=EirProfileValidation.BuildStrictMapping(mappingRows,string.IsNullOrWhiteSpace(sectionCode) ? matrix.sectionCode : sectionCode);
         bool preferRuleMapping=ValueConverter.ToBool(GetValue(check.rule,"preferRuleMapping"));
         var rows=new List<CheckResultRow>(); var stats=new EirRunProgress(detailLimit);
-        var configuration=new HashSet<string>(StringComparer.Ordinal); int configured=0;
+        var configurationErrors=new HashSet<string>(StringComparer.Ordinal); int configured=0;
         string baseFailureStatus=FailureStatus(check);
         // Required matrix rows are grouped by trimmed category name, ignoring case. A category
         // with no Revit mapping is reported once as configuration and skipped.
         foreach(var categoryGroup in matrix.requirements.Where(r=>r.required).GroupBy(r=>r.categoryName.Trim(),StringComparer.OrdinalIgnoreCase)){
             var categories=_eirService.ResolveBuiltInCategories(categoryGroup.Key).ToList();
-            if(categories.Count==0){ configuration.Add("Категория EIR не сопоставлена с категорией Revit: "+categoryGroup.Key); continue; }
+            if(categories.Count==0){ configurationErrors.Add("Категория EIR не сопоставлена с категорией Revit: "+categoryGroup.Key); continue; }
             var elements=CollectElements(categories);
             var prepared=new List<EirPreparedParameter>();
             bool? demolishedAny=null;
@@ -196,17 +196,17 @@ namespace BimModelChecker.Services { public class RuleEngine {
                 string parameterName=ResolveEirParameterName(attribute,mapping,preferRuleMapping);
                 // This specific floor-to-ceiling mapping pair is rejected as a configuration error
                 // instead of being checked.
-                if(string.Equals(attribute,"Данные элементов пола",StringComparison.OrdinalIgnoreCase) && string.Equals(parameterName,"Данные элементов потолка",StringComparison.OrdinalIgnoreCase)){ configuration.Add("В профиле обнаружен прежний ошибочный маппинг: Данные элементов пола → Данные элементов потолка. В настройках EIR выберите параметр данных пола"); continue; }
+                if(string.Equals(attribute,"Данные элементов пола",StringComparison.OrdinalIgnoreCase) && string.Equals(parameterName,"Данные элементов потолка",StringComparison.OrdinalIgnoreCase)){ configurationErrors.Add("В профиле обнаружен прежний ошибочный маппинг: Данные элементов пола → Данные элементов потолка. В настройках EIR выберите параметр данных пола"); continue; }
                 bool demolition=EirProfileValidation.IsDemolitionAttribute(attribute,parameterName);
                 if(string.IsNullOrWhiteSpace(parameterName)){
                     // Demolition-only attributes with no mapping are reported only when some
                     // element in the category is actually demolished. The demolished-element scan
                     // runs at most once per category.
                     if(demolition && !demolishedAny.HasValue) demolishedAny=elements.Any(IsDemolished);
-                    if(!demolition || demolishedAny==true) configuration.Add("Не задан маппинг обязательного атрибута: "+attribute);
+                    if(!demolition || demolishedAny==true) configurationErrors.Add("Не задан маппинг обязательного атрибута: "+attribute);
                     continue;
                 }
-                try { ParameterService.ValidateIdentifier(parameterName); } catch(RuleConfigurationException ex){ configuration.Add(attribute+": "+ex.Message); continue; }
+                try { ParameterService.ValidateIdentifier(parameterName); } catch(RuleConfigurationException ex){ configurationErrors.Add(attribute+": "+ex.Message); continue; }
                 configured++;
                 prepared.Add(new EirPreparedParameter{ParameterName=parameterName,Attributes=new[]{attribute},Demolition=demolition});
             }
@@ -225,7 +225,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
                     if(requirement.Demolition && !demolished) continue;
                     Parameter parameter;
                     try { parameter=_parameters.Find(element,_doc,requirement.ParameterName,null,true,null); }
-                    catch(RuleConfigurationException ex){ foreach(string attribute in requirement.Attributes) configuration.Add(attribute+": "+ex.Message); continue; }
+                    catch(RuleConfigurationException ex){ foreach(string attribute in requirement.Attributes) configurationErrors.Add(attribute+": "+ex.Message); continue; }
                     bool filled=IsParameterFilled(parameter);
                     foreach(string attribute in requirement.Attributes){
                         // stats.Record counts every attribute for the fill metric. It returns true
@@ -236,13 +236,13 @@ namespace BimModelChecker.Services { public class RuleEngine {
                 }
             }
         }
-        foreach(string message in configuration.OrderBy(m=>m)) rows.Add(CreateCheckRow(check,"ConfigurationError",message+". Настроено требований: "+configured+".",null,null));
+        foreach(string message in configurationErrors.OrderBy(m=>m)) rows.Add(CreateCheckRow(check,"ConfigurationError",message+". Настроено требований: "+configured+".",null,null));
         if(stats.OmittedDetails>0) rows.Add(CreateCheckRow(check,baseFailureStatus,"Подробности ограничены: показано "+detailLimit+", скрыто "+stats.OmittedDetails+". Количество замечаний и заполнение рассчитаны по всем элементам.",null,null));
         if(rows.Count==0) rows=stats.Total==0?NotApplicable(check,"Нет применимых элементов и обязательных значений EIR для проверки."):Passed(check,"Обязательные параметры EIR заполнены.");
         rows=GroupEirParameterRows(rows);
         // IssueCount is the number of failed elements. It stays null when nothing failed but
         // configuration errors exist, because then a zero would claim a confirmed pass.
-        SetMetric(rows,stats.Total,stats.Passed); int? eirIssueCount=stats.FailedElementCount>0 || (stats.Total>0 && configuration.Count==0) ? stats.FailedElementCount : (int?)null; foreach(var row in rows) row.IssueCount=eirIssueCount; return rows;
+        SetMetric(rows,stats.Total,stats.Passed); int? eirIssueCount=stats.FailedElementCount>0 || (stats.Total>0 && configurationErrors.Count==0) ? stats.FailedElementCount : (int?)null; foreach(var row in rows) row.IssueCount=eirIssueCount; return rows;
     }
     private static bool IsDemolished(Element element){ if(!element.HasPhases()) return false; ElementId id=element.DemolishedPhaseId; return id!=null && id!=ElementId.InvalidElementId; }
 
@@ -281,7 +281,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
         if(rows.Count==0){var passedRows=total==0?NotApplicable(check,"Нет применимых объектов для проверки."):Passed(check,"Проверка пройдена."); SetMetric(passedRows,total,passed); return passedRows;}
         SetMetric(rows,total,passed); return rows;
     }
-    private List<CheckResultRow> RunElementCheck(CheckDefinition check,Func<Element,bool> predicate,string parameterName,string expectedValue=null){var rows=new List<CheckResultRow>(); int total=0,passed=0; foreach(var e in CollectElements(check)){ total++; if(predicate(e)) passed++; else { string value=GetCurrentValue(e,parameterName); rows.Add(CreateElementRow(check,e,FailureStatus(check),FormatMessage(check),parameterName,value,expectedValue)); } } if(rows.Count==0){var passedRows=total==0?NotApplicable(check,"Нет применимых объектов для проверки."):Passed(check,"Проверка пройдена."); SetMetric(passedRows,total,passed); return passedRows;} SetMetric(rows,total,passed); return rows;}
+    private List<CheckResultRow> RunElementCheck(CheckDefinition check,Func<Element,bool> predicate,string parameterName,string expectedValue=null){var rows=new List<CheckResultRow>(); int total=0,passed=0; foreach(var e in CollectElements(check)){ total++; if(predicate(e)) passed++; else { rows.Add(CreateElementRow(check,e,FailureStatus(check),FormatMessage(check),parameterName,GetCurrentValue(e,parameterName),expectedValue)); } } if(rows.Count==0){var passedRows=total==0?NotApplicable(check,"Нет применимых объектов для проверки."):Passed(check,"Проверка пройдена."); SetMetric(passedRows,total,passed); return passedRows;} SetMetric(rows,total,passed); return rows;}
     private IList<Element> CollectElements(CheckDefinition check)
     {
         var target=check.target??new Dictionary<string,object>();
@@ -327,8 +327,8 @@ namespace BimModelChecker.Services { public class RuleEngine {
         bool explicitMapping=mapped && !string.Equals(primary,name,StringComparison.OrdinalIgnoreCase);
         ParameterService.ValidateIdentifier(primary);
         if(explicitMapping) return _parameters.Find(element,_doc,primary,null,true,IsParameterFilled);
-        var byNameParameter=FindBuiltInParameter(element,primary); if(byNameParameter!=null && IsParameterFilled(byNameParameter)) return byNameParameter;
-        return _parameters.Find(element,_doc,primary,aliases,true,IsParameterFilled) ?? byNameParameter;
+        var builtInParameter=FindBuiltInParameter(element,primary); if(builtInParameter!=null && IsParameterFilled(builtInParameter)) return builtInParameter;
+        return _parameters.Find(element,_doc,primary,aliases,true,IsParameterFilled) ?? builtInParameter;
     }
     private string ResolveParameterName(string displayName)
     {
@@ -503,7 +503,7 @@ namespace BimModelChecker.Services { public class RuleEngine {
         // Outside a run, the circuit's loads are scanned directly. Inside a run, each circuit's
         // load set is built once and reused, capped at 20000 circuits.
         if(!_runCacheActive) return circuit.Elements.Cast<Element>().Any(load=>load.Id==element.Id);
-        long circuitId=RevitId.Value(((Element)circuit).Id,-1);
+        long circuitId=RevitId.Value(circuit.Id,-1);
         if(!_electricalLoads.TryGetValue(circuitId,out HashSet<long> loads))
         {
             loads=new HashSet<long>(circuit.Elements.Cast<Element>().Select(load=>RevitId.Value(load.Id,-1)));
@@ -513,12 +513,12 @@ namespace BimModelChecker.Services { public class RuleEngine {
     }
     private MepSystemEvidence CaptureSystem(MEPSystem system)
     {
-        long id=RevitId.Value(((Element)system).Id,-1);
+        long id=RevitId.Value(system.Id,-1);
         if(_runCacheActive && _systemEvidence.TryGetValue(id,out MepSystemEvidence cached)) return cached;
-        var type=_doc.GetElement(((Element)system).GetTypeId()) as MEPSystemType;
+        var type=_doc.GetElement(system.GetTypeId()) as MEPSystemType;
         // The classification comes from the system type when one exists. Electrical circuits
         // without a type fall back to their normalised SystemType.
-        var evidence=new MepSystemEvidence{Id=id,Name=((Element)system).Name,Domain=system is PipingSystem ? "Piping" : system is MechanicalSystem ? "Hvac" : system is ElectricalSystem ? "Electrical" : "Undefined",Classification=type!=null ? type.SystemClassification.ToString() : (system is ElectricalSystem circuit ? MepSystemPolicy.NormalizeClassification(circuit.SystemType.ToString()) : null)};
+        var evidence=new MepSystemEvidence{Id=id,Name=system.Name,Domain=system is PipingSystem ? "Piping" : system is MechanicalSystem ? "Hvac" : system is ElectricalSystem ? "Electrical" : "Undefined",Classification=type!=null ? type.SystemClassification.ToString() : (system is ElectricalSystem circuit ? MepSystemPolicy.NormalizeClassification(circuit.SystemType.ToString()) : null)};
         if(_runCacheActive && _systemEvidence.Count<20000) _systemEvidence[id]=evidence;
         return evidence;
     }
