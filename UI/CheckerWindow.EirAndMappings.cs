@@ -60,7 +60,7 @@ namespace BimModelChecker.UI
         {
             // Existing EIR checks are removed and the duplicate flag reset before the null check,
             // so a missing checkset still leaves no stale EIR state behind.
-            RemoveEirCheck();
+            RemoveEirChecks();
             _customEirDuplicatesBase = false;
             if (_checkset == null)
             {
@@ -122,7 +122,7 @@ namespace BimModelChecker.UI
             }
 
             // Both EIR checks are appended every call, even when loading failed and the matrices
-            // are null; RemoveEirCheck at the top keeps repeated calls from stacking duplicates.
+            // are null; RemoveEirChecks at the top keeps repeated calls from stacking duplicates.
             _checkset.checks.Add(_eirService.BuildEirCheckDefinition(_eirSettings, matrix));
             var customCheck = _eirService.BuildCustomCheckDefinition(_eirSettings, customMatrix);
             // The custom mapping path is written into the rule after building, so the custom check
@@ -138,7 +138,7 @@ namespace BimModelChecker.UI
             }
         }
 
-        private void RemoveEirCheck()
+        private void RemoveEirChecks()
         {
             if (_checkset?.checks == null)
             {

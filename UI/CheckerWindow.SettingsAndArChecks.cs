@@ -462,8 +462,8 @@ namespace BimModelChecker.UI
 
         private IList<CheckDefinition> BuildArChecks()
         {
-            string[] placedWall = new[] { "OST_Walls", "OST_Floors", "OST_Roofs", "OST_Doors", "OST_Windows", "OST_Stairs", "OST_Ramps", "OST_Railings", "OST_CurtainWallPanels", "OST_CurtainWallMullions", "OST_GenericModel" };
-            // This is the same as placedWall but without OST_GenericModel, so generic models are
+            string[] placedCategories = new[] { "OST_Walls", "OST_Floors", "OST_Roofs", "OST_Doors", "OST_Windows", "OST_Stairs", "OST_Ramps", "OST_Railings", "OST_CurtainWallPanels", "OST_CurtainWallMullions", "OST_GenericModel" };
+            // This is the same as placedCategories but without OST_GenericModel, so generic models are
             // not checked for level.
             string[] levelPlaced = new[] { "OST_Walls", "OST_Floors", "OST_Roofs", "OST_Doors", "OST_Windows", "OST_Stairs", "OST_Ramps", "OST_Railings", "OST_CurtainWallPanels", "OST_CurtainWallMullions" };
             string[] doorWindow = new[] { "OST_Doors", "OST_Windows" };
@@ -472,14 +472,14 @@ namespace BimModelChecker.UI
             return new List<CheckDefinition>
             {
                 BuildWarningCheck("AR-HLT-001", "Критичные предупреждения Revit отсутствуют"),
-                BuildInPlaceCheck("AR-HLT-002", "Модели в контексте", placedWall),
+                BuildInPlaceCheck("AR-HLT-002", "Модели в контексте", placedCategories),
                 BuildCadImportCheck("AR-HLT-003"),
                 BuildPinnedElementsCheck("AR-HLT-004"),
                 BuildUnplacedViewsCheck("AR-HLT-005"),
                 BuildGridsAndLinksPinnedCheck("AR-HLT-006"),
                 BuildLevelAssignedCheck("AR-LVL-001", levelPlaced),
                 BuildLevelNameCheck("AR-LVL-002", levelPlaced),
-                BuildOutsideDistanceCheck("AR-LOC-001", placedWall),
+                BuildOutsideDistanceCheck("AR-LOC-001", placedCategories),
                 BuildArRoomAreaCheck(),
                 BuildArRoomLevelCheck(),
                 BuildArDoorWindowMirroredCheck(doorWindow),

@@ -446,9 +446,8 @@ namespace BimModelChecker.UI
             };
             if (dialog.ShowDialog(this) == true)
             {
-                var json = _jsonService.ToJson(_rows.ToList());
                 // UTF8Encoding(true) writes a byte order mark ahead of the JSON.
-                File.WriteAllText(dialog.FileName, json, new System.Text.UTF8Encoding(true));
+                File.WriteAllText(dialog.FileName, _jsonService.ToJson(_rows.ToList()), new System.Text.UTF8Encoding(true));
                 _status.Text = "JSON-отчёт сохранён: " + dialog.FileName;
             }
         }

@@ -468,17 +468,17 @@ namespace BimModelChecker.UI
         /// <summary>
         /// Returns the HVAC (OV) rule set in list order, built from the same shared health and
         /// location builders as TX. systemCategories is the same array instance as ductCategories,
-        /// not a copy, so a change to one shows in the other. ovLevelLocationCategories has the
+        /// not a copy, so a change to one shows in the other. ovLevelCategories has the
         /// same contents but is a separate array.
         /// </summary>
         private IList<CheckDefinition> BuildOvChecks()
         {
-            var ovEquipmentCategories = new[]
+            var ovModelCategories = new[]
             {
                 "OST_DuctCurves", "OST_DuctFitting", "OST_DuctAccessory",
                 "OST_DuctTerminal", "OST_MechanicalEquipment", "OST_GenericModel"
             };
-            var ovLevelLocationCategories = new[]
+            var ovLevelCategories = new[]
             {
                 "OST_DuctCurves", "OST_DuctFitting", "OST_DuctAccessory",
                 "OST_DuctTerminal", "OST_MechanicalEquipment"
@@ -497,13 +497,13 @@ namespace BimModelChecker.UI
             return new List<CheckDefinition>
             {
                 BuildOvWarningCheck("OV-HLT-001", "Критичные предупреждения Revit отсутствуют", "G01_MODEL_HEALTH"),
-                BuildInPlaceCheck("OV-HLT-002", "Модели в контексте ОВ", ovEquipmentCategories),
+                BuildInPlaceCheck("OV-HLT-002", "Модели в контексте ОВ", ovModelCategories),
                 BuildCadImportCheck("OV-HLT-003"),
                 BuildPinnedElementsCheck("OV-HLT-004"),
                 BuildUnplacedViewsCheck("OV-HLT-005"),
                 BuildGridsAndLinksPinnedCheck("OV-HLT-006"),
-                BuildLevelAssignedCheck("OV-LVL-001", ovLevelLocationCategories),
-                BuildOutsideDistanceCheck("OV-LOC-001", ovEquipmentCategories),
+                BuildLevelAssignedCheck("OV-LVL-001", ovLevelCategories),
+                BuildOutsideDistanceCheck("OV-LOC-001", ovModelCategories),
                 BuildOvDuctSizeCheck(),
                 BuildOvDisconnectedCheck(),
                 BuildOvSlopeManualCheck(),

@@ -62,7 +62,7 @@ public partial class CheckerWindow : System.Windows.Window
         _lastDetailRows.Clear();
         _lastSummaryRows.Clear();
         _rows.Clear();
-        _lastRunAt = default(System.Nullable<System.DateTime>);
+        _lastRunAt = null;
         ClearReportSelection();
         if (_reportTab != null)
         {

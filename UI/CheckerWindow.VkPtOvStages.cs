@@ -20,19 +20,17 @@ namespace BimModelChecker.UI
 
             System.Collections.Generic.List<CheckerWindow.CheckSpec> healthChecks = new System.Collections.Generic.List<CheckerWindow.CheckSpec>();
 
-            // The variable name is misspelled, but it is local and has no effect outside the
-            // method.
-            CheckerWindow.CheckSpec citicalWarnings = new CheckerWindow.CheckSpec();
-            citicalWarnings.Id = "VK-HLT-001";
-            citicalWarnings.Title = "1.1. Предупреждения Revit (Warnings)";
-            citicalWarnings.ReportTitle = "Предупреждения Revit";
-            citicalWarnings.ShortName = "Критичные предупреждения";
-            citicalWarnings.ReportHint = "Несоединённые элементы, несовместимые соединители, ошибки фитингов и дубли";
-            citicalWarnings.DescriptionLines = new string[] {
+            CheckerWindow.CheckSpec criticalWarnings = new CheckerWindow.CheckSpec();
+            criticalWarnings.Id = "VK-HLT-001";
+            criticalWarnings.Title = "1.1. Предупреждения Revit (Warnings)";
+            criticalWarnings.ReportTitle = "Предупреждения Revit";
+            criticalWarnings.ShortName = "Критичные предупреждения";
+            criticalWarnings.ReportHint = "Несоединённые элементы, несовместимые соединители, ошибки фитингов и дубли";
+            criticalWarnings.DescriptionLines = new string[] {
                 "Что ловим: несоединённые элементы, несовместимые соединители, ошибки соединения фитингов, дубли марок/элементов.",
                 "Критерий: критичных предупреждений = 0."
             };
-            healthChecks.Add(citicalWarnings);
+            healthChecks.Add(criticalWarnings);
 
             CheckerWindow.CheckSpec modelsInContext = new CheckerWindow.CheckSpec();
             modelsInContext.Id = "VK-HLT-002";
@@ -269,17 +267,17 @@ namespace BimModelChecker.UI
             };
             systemChecks.Add(systemConnect);
 
-            CheckerWindow.CheckSpec systemSet = new CheckerWindow.CheckSpec();
-            systemSet.Id = "VK-SYS-002";
-            systemSet.Title = "6.2. Нет несогласованных типов соединений";
-            systemSet.ReportTitle = "Типы соединений";
-            systemSet.ShortName = "Несогласованные соединения";
-            systemSet.ReportHint = "Переходы и фитинги должны соответствовать диаметрам и типам соединений";
-            systemSet.DescriptionLines = new string[] {
+            CheckerWindow.CheckSpec connectionTypes = new CheckerWindow.CheckSpec();
+            connectionTypes.Id = "VK-SYS-002";
+            connectionTypes.Title = "6.2. Нет несогласованных типов соединений";
+            connectionTypes.ReportTitle = "Типы соединений";
+            connectionTypes.ShortName = "Несогласованные соединения";
+            connectionTypes.ReportHint = "Переходы и фитинги должны соответствовать диаметрам и типам соединений";
+            connectionTypes.DescriptionLines = new string[] {
                 "Как ловим: warnings + выборочная проверка.",
                 "Критерий: нет предупреждений по соединениям."
             };
-            systemChecks.Add(systemSet);
+            systemChecks.Add(connectionTypes);
 
             systemGroup.Checks = systemChecks;
             groups.Add(systemGroup);
@@ -344,17 +342,17 @@ namespace BimModelChecker.UI
 
             System.Collections.Generic.List<CheckerWindow.CheckSpec> healthChecks = new System.Collections.Generic.List<CheckerWindow.CheckSpec>();
 
-            CheckerWindow.CheckSpec citicalWarnings = new CheckerWindow.CheckSpec();
-            citicalWarnings.Id = "OV-HLT-001";
-            citicalWarnings.Title = "1.1. Предупреждения Revit (Warnings)";
-            citicalWarnings.ReportTitle = "Предупреждения Revit";
-            citicalWarnings.ShortName = "Критичные предупреждения";
-            citicalWarnings.ReportHint = "Обрывы сети, несоответствие размеров соединителей, сбои фитингов, дубли";
-            citicalWarnings.DescriptionLines = new string[] {
+            CheckerWindow.CheckSpec criticalWarnings = new CheckerWindow.CheckSpec();
+            criticalWarnings.Id = "OV-HLT-001";
+            criticalWarnings.Title = "1.1. Предупреждения Revit (Warnings)";
+            criticalWarnings.ReportTitle = "Предупреждения Revit";
+            criticalWarnings.ShortName = "Критичные предупреждения";
+            criticalWarnings.ReportHint = "Обрывы сети, несоответствие размеров соединителей, сбои фитингов, дубли";
+            criticalWarnings.DescriptionLines = new string[] {
                 "Что ловим: несоединённые/разорванные элементы системы, несоответствие размеров соединителей, сбой соединения фитингов, дубли марок и элементов.",
                 "Критерий: критичных предупреждений = 0."
             };
-            healthChecks.Add(citicalWarnings);
+            healthChecks.Add(criticalWarnings);
 
             CheckerWindow.CheckSpec modelsInContext = new CheckerWindow.CheckSpec();
             modelsInContext.Id = "OV-HLT-002";

@@ -26,18 +26,18 @@ namespace BimModelChecker.UI
 
         private static Style BuildColumnHeaderStyle()
         {
-            // ComboBox.XxxProperty fields are the dependency properties inherited from Control, so
-            // these setters apply to the column header.
+            // Control.XxxProperty fields are the dependency properties the column header inherits
+            // from Control, so these setters apply to it.
             return new Style(typeof(System.Windows.Controls.Primitives.DataGridColumnHeader))
             {
                 Setters =
                 {
-                    new Setter(ComboBox.BackgroundProperty, BrushFromRgb(247, 248, 250)),
-                    new Setter(ComboBox.ForegroundProperty, BrushFromRgb(31, 35, 40)),
-                    new Setter(ComboBox.FontWeightProperty, FontWeights.SemiBold),
-                    new Setter(ComboBox.PaddingProperty, new Thickness(6, 4, 6, 4)),
-                    new Setter(ComboBox.BorderBrushProperty, BrushFromRgb(180, 184, 191)),
-                    new Setter(ComboBox.BorderThicknessProperty, new Thickness(0, 0, 1, 1))
+                    new Setter(Control.BackgroundProperty, BrushFromRgb(247, 248, 250)),
+                    new Setter(Control.ForegroundProperty, BrushFromRgb(31, 35, 40)),
+                    new Setter(Control.FontWeightProperty, FontWeights.SemiBold),
+                    new Setter(Control.PaddingProperty, new Thickness(6, 4, 6, 4)),
+                    new Setter(Control.BorderBrushProperty, BrushFromRgb(180, 184, 191)),
+                    new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 1, 1))
                 }
             };
         }
@@ -48,10 +48,10 @@ namespace BimModelChecker.UI
             {
                 Setters =
                 {
-                    new Setter(ComboBox.PaddingProperty, new Thickness(4, 0, 4, 0)),
-                    new Setter(ComboBox.BorderBrushProperty, BrushFromRgb(200, 204, 210)),
-                    new Setter(ComboBox.BorderThicknessProperty, new Thickness(0, 0, 1, 1)),
-                    new Setter(ComboBox.VerticalContentAlignmentProperty, System.Windows.VerticalAlignment.Center)
+                    new Setter(Control.PaddingProperty, new Thickness(4, 0, 4, 0)),
+                    new Setter(Control.BorderBrushProperty, BrushFromRgb(200, 204, 210)),
+                    new Setter(Control.BorderThicknessProperty, new Thickness(0, 0, 1, 1)),
+                    new Setter(Control.VerticalContentAlignmentProperty, System.Windows.VerticalAlignment.Center)
                 }
             };
         }

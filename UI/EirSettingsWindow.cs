@@ -85,7 +85,7 @@ public class EirSettingsWindow : Window
         actions.Children.Add(JalleFenTheme.Button("Сбросить", (_, _) => _session.Reset(), false, false));
         actions.Children.Add(JalleFenTheme.Button("Сохранить", Save, true, false));
         actions.Children.Add(JalleFenTheme.Button("Закрыть", (_, _) => Close(), false, false));
-        foreach (UIElement button in actions.Children) ((Button)button).Margin = new Thickness(8, 0, 0, 0);
+        foreach (Button button in actions.Children) button.Margin = new Thickness(8, 0, 0, 0);
         DockPanel.SetDock(actions, Dock.Right);
         footer.Children.Add(actions);
         _state = JalleFenTheme.Label(string.Empty, 12, JalleFenTheme.Muted);
@@ -177,7 +177,7 @@ public class EirSettingsWindow : Window
         }, false, false));
         attributeButtons.Children.Add(JalleFenTheme.Button("Удалить", (_, _) => Edit(() => Set().DeleteAttribute(SelectedAttribute()!)), false, false));
         attributeButtons.Children.Add(JalleFenTheme.Button("Маппинг параметров…", (_, _) => OpenMapping(custom), false, true));
-        foreach (UIElement button in attributeButtons.Children) ((Button)button).Margin = new Thickness(0, 0, 6, 0);
+        foreach (Button button in attributeButtons.Children) button.Margin = new Thickness(0, 0, 6, 0);
         var attributeEditor = new StackPanel();
         attributeEditor.Children.Add(fields);
         attributeEditor.Children.Add(attributeButtons);

@@ -790,9 +790,9 @@ public class ParameterMappingWindow : Window
     {
         bool hasParameters = check.Parameters is not null
             && check.Parameters.Count > 0;
-        var headerText = new Grid();
-        headerText.ColumnDefinitions.Add(new ColumnDefinition());
-        headerText.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        var headerGrid = new Grid();
+        headerGrid.ColumnDefinitions.Add(new ColumnDefinition());
+        headerGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         var text = new StackPanel();
         text.Children.Add(JalleFenTheme.Label(
             check.Title ?? "Проверка",
@@ -812,7 +812,7 @@ public class ParameterMappingWindow : Window
                 TextWrapping = TextWrapping.NoWrap,
                 Margin = new Thickness(0, 3, 12, 0)
             });
-        headerText.Children.Add(text);
+        headerGrid.Children.Add(text);
         if (!hasParameters) {
             var empty = new Border {
                 Background = JalleFenTheme.AccentSoft,
@@ -826,7 +826,7 @@ public class ParameterMappingWindow : Window
                     JalleFenTheme.Muted)
             };
             Grid.SetColumn(empty, 1);
-            headerText.Children.Add(empty);
+            headerGrid.Children.Add(empty);
         }
         var content = new StackPanel {
             Margin = new Thickness(44, 0, 16, 12)
@@ -864,7 +864,7 @@ public class ParameterMappingWindow : Window
         }
         var expander = new Expander {
             Tag = "Rules.Check",
-            Header = headerText,
+            Header = headerGrid,
             IsExpanded = hasParameters,
             Template = DisclosureTemplate(group: false),
             Content = content,
@@ -1222,8 +1222,8 @@ public class ParameterMappingWindow : Window
         chrome.SetValue(Border.BorderThicknessProperty, new Thickness(1));
         chrome.SetValue(Border.CornerRadiusProperty, new CornerRadius(group ? 10 : 5));
         chrome.SetValue(Border.PaddingProperty, new TemplateBindingExtension(Control.PaddingProperty));
-        var grid = new FrameworkElementFactory(typeof(DockPanel));
-        grid.SetValue(DockPanel.LastChildFillProperty, true);
+        var dock = new FrameworkElementFactory(typeof(DockPanel));
+        dock.SetValue(DockPanel.LastChildFillProperty, true);
         var chevron = new FrameworkElementFactory(typeof(Border));
         chevron.SetValue(DockPanel.DockProperty, Dock.Left);
         chevron.SetValue(FrameworkElement.WidthProperty, group ? 25.0 : 18.0);
@@ -1249,13 +1249,13 @@ public class ParameterMappingWindow : Window
         // so it points down when expanded. The centre (5, 3) is the middle of the 10×6 arrow.
         arrow.SetValue(UIElement.RenderTransformProperty, new RotateTransform(-90, 5, 3));
         chevron.AppendChild(arrow);
-        grid.AppendChild(chevron);
+        dock.AppendChild(chevron);
         var content = new FrameworkElementFactory(typeof(ContentPresenter));
         content.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentControl.ContentProperty));
         content.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
         content.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-        grid.AppendChild(content);
-        chrome.AppendChild(grid);
+        dock.AppendChild(content);
+        chrome.AppendChild(dock);
         var template = new ControlTemplate(typeof(System.Windows.Controls.Primitives.ToggleButton))
         {
             VisualTree = chrome
