@@ -320,7 +320,7 @@ public class RuleEngineTests
         far.Extents = new BoundingBoxXYZ { Max = new XYZ(1, 1, 0), Transform = new Transform { Origin = new XYZ(2, 3, 0) } };
         var noBox = doc.Wall();
 
-        var rows = Run(doc, Check("AR-LOC-001", Rule("boundingBoxDistanceFromProjectOrigin", ("valueMeters", new ModelHealthSettings { OutsideBuildingMaxDistanceMeters = 1.5 }.OutsideBuildingMaxDistanceMeters)), new[] { "OST_Walls" }));
+        var rows = Run(doc, Check("AR-LOC-001", Rule("boundingBoxDistanceFromProjectOrigin", ("valueMeters", 1.5)), new[] { "OST_Walls" }));
 
         Assert.Equal(new[] { CheckStatuses.Failed, CheckStatuses.NotApplicable }, rows.Select(r => r.Status));
         Assert.Equal(new long?[] { far.Id(), noBox.Id() }, rows.Select(r => r.ElementId));
